@@ -1,0 +1,29 @@
+namespace Branorex.Admin
+{
+    using System;
+    using System.Web;
+    using System.Web.Security;
+    using System.Web.UI;
+    using System.Web.UI.WebControls;
+    using System.Web.UI.WebControls.WebParts;
+    using System.Web.UI.HtmlControls;
+
+    public partial class Reset_Dept : System.Web.UI.Page
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+
+        }
+
+        protected void Button1_Click(object sender, EventArgs e)
+        {
+            string sql = @"
+truncate table users_dept
+insert into users_dept(catname)
+select distinct Department from users_users 
+";
+            DBHelper.Instance.ExeNonquery(sql);
+            Helper.Result(this, "操作成功");
+        }
+    }
+}

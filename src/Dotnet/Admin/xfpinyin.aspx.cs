@@ -1,0 +1,36 @@
+using System;
+using System.Linq;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Data;
+
+using DNTCommon;
+
+namespace Dotnet.Admin
+{
+    public partial class Users_Xfpinyin : AdmBase
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+
+        }
+
+        protected void btn_fix_pin_Click(object sender, EventArgs e)
+        {
+            string sql = " select uid, displayname, pinyin from users_users   ";
+            DataSet rows = DBHelper.Instance.ExeDataSet(sql);
+            sql = "";
+            foreach (DataRow dr in rows.Tables[0].Rows)
+            {
+                sql = sql + " update users_users set pinyin='" + Convert.ToString(Pinyin.GetFirst( dr["displayname"].ToString() )).Replace("'", "''") + "' where uid=" + dr["uid"]  + " ; ";  
+            }
+           
+            DBHelper.Instance.ExeNonquery(sql);
+
+ Helper.Result(this, "操作成功");
+        }
+
+
+    }
+}

@@ -1,0 +1,12 @@
+namespace Vote.Admin
+{
+    public partial class Vote_Candidate_Lists
+    {
+        protected global::System.Web.UI.WebControls.LinkButton lb_delete;
+        protected global::System.Web.UI.WebControls.LinkButton lb_update_order;
+        protected global::System.Web.UI.WebControls.LinkButton lb_polling;
+        protected global::System.Web.UI.WebControls.DropDownList ddl_cat;
+        protected global::System.Web.UI.WebControls.DropDownList ddl_archives;
+        protected global::System.Web.UI.WebControls.Repeater dl_lists;
+    }
+}

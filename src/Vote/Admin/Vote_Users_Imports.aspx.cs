@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+
+
+namespace Vote.Admin
+{
+    public partial class Vote_Users_Imports : AdmBase
+    {
+        List<string[]> list = new List<string[]>();
+
+        protected void Page_Load(object sender, EventArgs e)
+        {
+
+        }
+        protected void btnUpload_Click(object sender, EventArgs e)
+        {
+            list.Add(new string[] { "username", "姓名" });
+            list.Add(new string[] { "staffcode", "员工号" });
+            list.Add(new string[] { "dept", "部门" });
+            list.Add(new string[] { "pwd", "密码" });
+
+            string newfile = "../temp/" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + System.IO.Path.GetExtension(fudExcel.PostedFile.FileName);
+            fudExcel.SaveAs(Server.MapPath(newfile));
+
+
+
+            if (cb_del.Checked)
+            {
+                DBHelper.Instance.ExeNonquery(" truncate table vote_users ");
+            }
+
+
+            System.Data.DataTable dt = ExcelHelper.ExcelToTable(newfile);
+
+            BuckCopy("vote_users", dt);
+            Helper.Result(this, "导入成功");
+        }
+        /// <summary>
+        /// 批量导入
+        /// </summary>
+
+        public void BuckCopy(string strTableName, System.Data.DataTable dtData)
+        {
+            string strConn = Helper.GetCon("connectionString");
+            System.Data.DataTable dt = new System.Data.DataTable();
+            using (SqlBulkCopy bulkCopy = new SqlBulkCopy(strConn, SqlBulkCopyOptions.KeepIdentity))
+            {
+                bulkCopy.DestinationTableName = strTableName;
+                //第一个参数是指EXCEL里的 列名  第2个参数是指目标SQL数据表的 列名。    
+                for (int i = 0; i < list.Count; i++)
+                    bulkCopy.ColumnMappings.Add(list[i][1], list[i][0]);
+                bulkCopy.WriteToServer(dtData);
+                bulkCopy.Close();
+
+            }
+
+        }
+
+    }
+}
