@@ -1,6 +1,7 @@
 namespace Dotnet.Admin
 {
     using System;
+    using Vote;
     using System.Web;
     using System.Web.Security;
     using System.Web.UI;

@@ -24,7 +24,7 @@ namespace Dotnet.Admin
                 {
                     string orginfile = AppHelper.SavePicture(f, 1000.0, 900.0);
                     Session["orginFile"] = orginfile;
-                    Response.Redirect("upload2.aspx");
+                    Response.Redirect("uploads2.aspx");
                 }
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using Vote;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.UI;
@@ -6,7 +7,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 
 using DNTCommon;
-using Dotnetcms.Users;
 
 
 namespace Dotnet.Admin

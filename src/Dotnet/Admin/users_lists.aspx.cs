@@ -1,4 +1,5 @@
 using System;
+using Vote;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -9,7 +10,6 @@ using System.Web.UI.WebControls.WebParts;
 
 using DNTCommon;
 using Dotnetcms.Controls;
-using Dotnetcms.Users;
 
 
 namespace Dotnet.Admin

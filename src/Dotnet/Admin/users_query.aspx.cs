@@ -1,4 +1,5 @@
 using System;
+using Vote;
 using System.Linq;
 using System.Web;
 using System.Web.UI;
@@ -8,10 +9,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Data;
 
 using DNTCommon;
-using Dotnetcms.Covers;
-using Dotnetcms.Articles;
-using Dotnetcms.Categories;
-using Dotnetcms.Users;
 
 namespace Dotnet.Admin
 {

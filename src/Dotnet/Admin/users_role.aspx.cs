@@ -1,4 +1,5 @@
 using System;
+using Vote;
 using System.Collections.Generic;
 using System.Web;
 using System.Web.UI;

@@ -1,4 +1,5 @@
 using System;
+using Vote;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +12,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Data;
 
 using DNTCommon;
-using Dotnetcms.Users;
 
 
 

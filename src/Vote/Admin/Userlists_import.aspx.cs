@@ -136,7 +136,7 @@ namespace  Vote.Admin
                             }
                         }
                         conn.Close();
-                        Helper.Result(this, "导入成功", "Userlists.aspx");
+                        Helper.Result(this, "导入成功", "../../Dotnet/Admin/users_lists.aspx");
                     }
                     else
                     {

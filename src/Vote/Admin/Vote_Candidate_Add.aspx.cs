@@ -1,4 +1,3 @@
-using Dotnetcms.Common;
 using System;
 using System.Collections.Generic;
 using System.Data;

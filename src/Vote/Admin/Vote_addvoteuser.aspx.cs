@@ -1,5 +1,3 @@
-using Dotnet.Web;
-using Dotnetcms.Common;
 using System;
 using System.Collections.Generic;
 using System.Data;

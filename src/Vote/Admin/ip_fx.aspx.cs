@@ -80,7 +80,7 @@ namespace Vote.Admin
             cmd.Parameters.AddWithValue("@sid", ddl_votesubject.SelectedItem.Value);
             if (txt_ip.Text != "")
             {
-                sql += " and ip like @ip ";
+                sql += " and voteip like @ip ";
                 cmd.Parameters.AddWithValue("@ip", "%" + txt_ip.Text + "%");
             }
             if (txt_dt1.Text != "")

@@ -12,7 +12,7 @@ using DNTCommon;
 
 namespace Vote.Admin
 {
-    public partial class Voteuserbysid : Dotnet.Admin.AdmBase
+    public partial class Voteuserbysid : AdmBase
     {
      
         protected void Page_Load(object sender, EventArgs e)

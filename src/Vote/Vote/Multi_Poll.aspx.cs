@@ -10,7 +10,7 @@ using System.Data.SqlClient;
 using System.Web.Caching;
 using System.IO;
 
-namespace Vote.Vote
+namespace Vote.vote
 {
     public class Multi_Poll : System.Web.UI.Page
     {

@@ -8,7 +8,7 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 
 
-namespace Vote.Vote
+namespace Vote.vote
 {
     public class Votes_2 : System.Web.UI.Page
     {

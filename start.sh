@@ -1,0 +1,56 @@
+#!/usr/bin/env bash
+# Serves the site (src/) with nginx and fastcgi-mono-server4 on 127.0.0.1, with the stand-ins of stubs/.
+# Settings (environment): PORT (default 8080), FCGI_PORT (PORT+1), SITE (default src), RUN_DIR (default .run),
+# NO_BUILD=1 to skip the build. The SQL Server port is the one of the site's web.config.
+set -euo pipefail
+ROOT="$(cd "$(dirname "$0")" && pwd)"
+SITE="$(cd "${SITE:-$ROOT/src}" && pwd)"
+PORT="${PORT:-8080}"
+FCGI_PORT="${FCGI_PORT:-$((PORT + 1))}"
+RUN="${RUN_DIR:-$ROOT/.run}"
+mkdir -p "$RUN/nginx"
+RUN="$(cd "$RUN" && pwd)"
+[ "${NO_BUILD:-}" = 1 ] || "$ROOT/build.sh"
+
+pids=()
+cleanup() { trap - EXIT INT TERM; kill "${pids[@]}" 2>/dev/null || true; wait 2>/dev/null || true; }
+trap cleanup EXIT
+trap 'exit 0' INT TERM
+
+wait_port() { for _ in $(seq 1 300); do (echo > "/dev/tcp/127.0.0.1/$1") 2>/dev/null && return 0; sleep 0.2; done; echo "port $1 did not open" >&2; return 1; }
+
+cat > "$RUN/nginx/nginx.conf" <<CONF
+daemon off;
+worker_processes 1;
+pid $RUN/nginx/nginx.pid;
+error_log $RUN/nginx/error.log;
+events { worker_connections 256; }
+http {
+  access_log off;
+  client_body_temp_path $RUN/nginx/body; fastcgi_temp_path $RUN/nginx/fastcgi;
+  proxy_temp_path $RUN/nginx/proxy; uwsgi_temp_path $RUN/nginx/uwsgi; scgi_temp_path $RUN/nginx/scgi;
+  client_max_body_size 50m;
+  fastcgi_read_timeout 600s;
+  server {
+    listen 127.0.0.1:$PORT;
+    root $SITE;
+    location ~* ^/(app_data|bin|obj)/ { deny all; }
+    location / {
+      include /etc/nginx/fastcgi_params;
+      fastcgi_param PATH_INFO "";
+      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+      fastcgi_pass 127.0.0.1:$FCGI_PORT;
+    }
+  }
+}
+CONF
+
+export MONO_IOMAP=all
+fastcgi-mono-server4 /applications=/:"$SITE" /socket=tcp:127.0.0.1:"$FCGI_PORT" > "$RUN/fastcgi.log" 2>&1 &
+pids+=($!)
+wait_port "$FCGI_PORT"
+nginx -c "$RUN/nginx/nginx.conf" > "$RUN/nginx/out.log" 2>&1 &
+pids+=($!)
+wait_port "$PORT"
+echo "Site: http://127.0.0.1:$PORT/Vote/Admin/Default.aspx"
+wait
