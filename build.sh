@@ -3,3 +3,4 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build Site.csproj -nologo -v q
+dotnet build stubs/Stubs.csproj -nologo -v q

@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Serves the site (src/) with nginx and fastcgi-mono-server4 on 127.0.0.1, with the stand-ins of stubs/.
 # Settings (environment): PORT (default 8080), FCGI_PORT (PORT+1), SITE (default src), RUN_DIR (default .run),
-# NO_BUILD=1 to skip the build. The SQL Server port is the one of the site's web.config.
+# DATA_DIR (default RUN_DIR/data: the stand-in's database files), NO_BUILD=1 to skip the build.
+# The SQL Server stand-in listens on the port of web.config's connection string; a new database is made from app_data/<database>.sql.
 set -euo pipefail
 ROOT="$(cd "$(dirname "$0")" && pwd)"
 SITE="$(cd "${SITE:-$ROOT/src}" && pwd)"
@@ -10,6 +11,11 @@ FCGI_PORT="${FCGI_PORT:-$((PORT + 1))}"
 RUN="${RUN_DIR:-$ROOT/.run}"
 mkdir -p "$RUN/nginx"
 RUN="$(cd "$RUN" && pwd)"
+DATA="${DATA_DIR:-$RUN/data}"
+CONN="$(grep -o 'Data Source=[^"]*' "$SITE/web.config" | head -1)"
+SQL_PORT="$(echo "$CONN" | sed -n 's/.*Data Source=[^,;]*,\([0-9]*\).*/\1/p')"
+DB="$(echo "$CONN" | sed -n 's/.*Initial Catalog=\([^;]*\).*/\1/p')"
+STUBS="dotnet $ROOT/stubs/bin/Stubs.dll"
 [ "${NO_BUILD:-}" = 1 ] || "$ROOT/build.sh"
 
 pids=()
@@ -44,6 +50,11 @@ http {
   }
 }
 CONF
+
+[ -f "$DATA/$DB.db" ] || $STUBS sqlcmd "$DATA" "$DB" "$SITE/app_data/$DB.sql"
+$STUBS sql "$SQL_PORT" "$DATA" > "$RUN/sqlserver.log" 2>&1 &
+pids+=($!)
+wait_port "$SQL_PORT"
 
 export MONO_IOMAP=all
 fastcgi-mono-server4 /applications=/:"$SITE" /socket=tcp:127.0.0.1:"$FCGI_PORT" > "$RUN/fastcgi.log" 2>&1 &

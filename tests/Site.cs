@@ -45,6 +45,26 @@ public sealed class SiteFixture : IDisposable
 
     public string AppData(string file) => Path.Combine(SiteDir, "app_data", file);
 
+    /// <summary>Runs SQL on the stand-in's database file; the first value of the first row.</summary>
+    public object Sql(string sql)
+    {
+        using var db = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(Dir, "run", "data", "vote.db") + ";Default Timeout=30");
+        db.Open();
+        using var cmd = db.CreateCommand();
+        cmd.CommandText = sql;
+        return cmd.ExecuteScalar();
+    }
+
+    public long Count(string sql) => Convert.ToInt64(Sql(sql));
+
+    /// <summary>A client signed in through login.aspx.</summary>
+    public Client SignIn(string user = "admin", string password = "123456")
+    {
+        var c = new Client(this);
+        c.Post("/Vote/login.aspx", "btn_login", new() { ["txt_username"] = user, ["txt_password"] = password });
+        return c;
+    }
+
     public void Dispose()
     {
         try { proc.Kill(true); proc.WaitForExit(10000); } catch { }
@@ -113,7 +133,7 @@ public sealed class Client
     Page Read(HttpResponseMessage r)
     {
         string html = r.Content.ReadAsStringAsync().Result;
-        if ((int)r.StatusCode >= 500) throw new Exception(r.StatusCode + " " + r.RequestMessage.RequestUri + "\n" + html);
+        if ((int)r.StatusCode >= 400) throw new Exception(r.StatusCode + " " + r.RequestMessage.RequestUri + "\n" + html);
         return new Page(r.RequestMessage.RequestUri.ToString(), html);
     }
 
