@@ -108,6 +108,11 @@ public sealed class Page
     /// <summary>The element whose id ends with the control's id.</summary>
     public HtmlNode Node(string id) => Doc.DocumentNode.Descendants().FirstOrDefault(n => n.Id == id || n.Id.EndsWith("_" + id));
 
+    /// <summary>The name of a field in the table row that shows the given text (a grid's row control).</summary>
+    public string RowField(string rowText, string field) =>
+        Doc.DocumentNode.SelectNodes("//tr").Where(tr => WebUtility.HtmlDecode(tr.InnerText).Contains(rowText) && tr.SelectNodes(".//tr") == null)
+            .SelectMany(tr => tr.Descendants()).Select(n => n.GetAttributeValue("name", "")).First(n => n.EndsWith("$" + field));
+
     /// <summary>A text box's value, a list's selected value, or an element's text.</summary>
     public string Value(string id)
     {
@@ -174,7 +179,7 @@ public sealed class Client
         {
             var target = page.Node(click) ?? form.Descendants().First(n => Match(n.GetAttributeValue("name", ""), click));
             string href = target.GetAttributeValue("href", "");
-            var m = Regex.Match(WebUtility.HtmlDecode(href), @"__doPostBack\('([^']*)'");
+            var m = Regex.Match(WebUtility.HtmlDecode(href), @"(?:__doPostBack\('|PostBackOptions\("")([^'""]*)");
             string tname = target.GetAttributeValue("name", "");
             fields.RemoveAll(f => f.Key == "__EVENTTARGET");
             if (m.Success) fields.Add(new("__EVENTTARGET", m.Groups[1].Value));
