@@ -57,6 +57,23 @@ public sealed class SiteFixture : IDisposable
 
     public long Count(string sql) => Convert.ToInt64(Sql(sql));
 
+    /// <summary>A category and a vote in it that becomes the current one; returns (category id, vote id).</summary>
+    public (long cat, long sid) NewVote(string name, string voteby = "cookie", int counts = 1, int maxperperson = 0, int theme = 0, string start = "1900-01-01 00:00:00.000", string end = "1900-01-01 00:00:00.000")
+    {
+        Sql($"insert into vote_category(name,orderid) values('{name} 分类',0)");
+        long cat = Count("select max(id) from vote_category");
+        Sql("update vote_subject set iscurrent=0");
+        Sql($"insert into vote_subject(votename,catid,starttime,endtime,voteby,counts,law,maxperperson,theme,iscurrent) values('{name}',{cat},'{start}','{end}','{voteby}',{counts},'第一条\r\n第二条',{maxperperson},{theme},1)");
+        return (cat, Count("select max(id) from vote_subject"));
+    }
+
+    /// <summary>Candidates of a vote, in order; their ids.</summary>
+    public long[] Candidates(long sid, params string[] names) => names.Select((n, i) =>
+    {
+        Sql($"insert into vote_candidate(sid,username,dept,orderid,image_small,image_big,intro) values({sid},'{n}','部门{i}',{i},'/uploads/s{i}.jpg','/uploads/b{i}.jpg','<p>{n}的介绍</p>')");
+        return Count("select max(id) from vote_candidate");
+    }).ToArray();
+
     /// <summary>A client signed in through login.aspx.</summary>
     public Client SignIn(string user = "admin", string password = "123456")
     {
@@ -177,12 +194,13 @@ public sealed class Client
         }
         if (click != null)
         {
-            var target = page.Node(click) ?? form.Descendants().First(n => Match(n.GetAttributeValue("name", ""), click));
+            var target = page.Node(click) ?? form.Descendants().FirstOrDefault(n => Match(n.GetAttributeValue("name", ""), click))
+                ?? form.Descendants("a").First(a => a.InnerText.Trim() == click);
             string href = target.GetAttributeValue("href", "");
-            var m = Regex.Match(WebUtility.HtmlDecode(href), @"(?:__doPostBack\('|PostBackOptions\("")([^'""]*)");
+            var m = Regex.Match(WebUtility.HtmlDecode(href), @"(?:__doPostBack\('|PostBackOptions\("")([^'""]*)(?:'\s*,\s*'([^']*))?");
             string tname = target.GetAttributeValue("name", "");
-            fields.RemoveAll(f => f.Key == "__EVENTTARGET");
-            if (m.Success) fields.Add(new("__EVENTTARGET", m.Groups[1].Value));
+            fields.RemoveAll(f => f.Key is "__EVENTTARGET" or "__EVENTARGUMENT");
+            if (m.Success) { fields.Add(new("__EVENTTARGET", m.Groups[1].Value)); fields.Add(new("__EVENTARGUMENT", m.Groups[2].Value)); }
             else if (target.Name == "select") fields.Add(new("__EVENTTARGET", tname));
             else if (target.GetAttributeValue("type", "") == "image") { fields.Add(new(tname + ".x", "1")); fields.Add(new(tname + ".y", "1")); }
             else fields.Add(new(tname, WebUtility.HtmlDecode(target.GetAttributeValue("value", ""))));

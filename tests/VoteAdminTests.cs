@@ -3,16 +3,6 @@ using Xunit;
 [Collection("site")]
 public class VoteAdminTests(SiteFixture site)
 {
-    /// <summary>A category and a vote in it that becomes the current one; returns (category id, vote id).</summary>
-    (long cat, long sid) CurrentVote(string name, string voteby = "cookie", int counts = 1, int maxperperson = 0, int theme = 0, string start = "1900-01-01 00:00:00.000", string end = "1900-01-01 00:00:00.000")
-    {
-        site.Sql($"insert into vote_category(name,orderid) values('{name} 分类',0)");
-        long cat = site.Count("select max(id) from vote_category");
-        site.Sql("update vote_subject set iscurrent=0");
-        site.Sql($"insert into vote_subject(votename,catid,starttime,endtime,voteby,counts,law,maxperperson,theme,iscurrent) values('{name}',{cat},'{start}','{end}','{voteby}',{counts},'第一条\r\n第二条',{maxperperson},{theme},1)");
-        return (cat, site.Count("select max(id) from vote_subject"));
-    }
-
     [Fact] // J8
     public void HomeShowsVersionAndSitePath()
     {
@@ -40,7 +30,7 @@ public class VoteAdminTests(SiteFixture site)
     [Fact] // J10
     public void VotesAreListedFilteredStarredAndDeleted()
     {
-        var (cat, sid) = CurrentVote("列表测试甲");
+        var (cat, sid) = site.NewVote("列表测试甲");
         site.Sql("insert into vote_subject(votename,catid,iscurrent) values('列表测试乙',0,0)");
         var c = site.SignIn();
         var p = c.Get("/Vote/Admin/Vote_Lists.aspx");
@@ -87,7 +77,7 @@ public class VoteAdminTests(SiteFixture site)
     [Fact] // J12
     public void CandidatesAreOrderedCountedAndDeleted()
     {
-        var (_, sid) = CurrentVote("候选人列表");
+        var (_, sid) = site.NewVote("候选人列表");
         site.Sql($"insert into vote_candidate(sid,username,orderid) values({sid},'张一',1); insert into vote_candidate(sid,username,orderid) values({sid},'李二',2)");
         var c = site.SignIn();
         var p = c.Get("/Vote/Admin/Vote_Candidate_Lists.aspx");
@@ -105,7 +95,7 @@ public class VoteAdminTests(SiteFixture site)
     [Fact] // J13, J45
     public void CandidateIsAddedRefusedTwiceEditedAndDeleted()
     {
-        var (_, sid) = CurrentVote("候选人维护");
+        var (_, sid) = site.NewVote("候选人维护");
         site.Sql("insert into users_dept(catname,orderid) values('研发部',1)");
         var c = site.SignIn();
         var p = c.Get("/Vote/Admin/Vote_Candidate_Add.aspx");

@@ -25,7 +25,7 @@ namespace IPLocation
                     hi = mid - 1;
             }
             int record = U24(data, (int)(first + lo * 7 + 4));
-            if (U32(data, record) < value)
+            if (U32(data, first + lo * 7) > value || U32(data, record) < value)
                 return "";
             int pos = record + 4;
             string country;

@@ -57,9 +57,15 @@ namespace Dotnetcms.Controls
             LoadPosted();
             loaded = true;
             if (LeftListDataSource != null)
+            {
+                leftItems.Clear();
                 Fill(LeftListDataSource, leftItems);
+            }
             if (RightListDataSource != null)
+            {
+                rightItems.Clear();
                 Fill(RightListDataSource, rightItems);
+            }
         }
 
         private void Fill(object source, ListItemCollection items)
