@@ -56,7 +56,8 @@ $STUBS sql "$SQL_PORT" "$DATA" > "$RUN/sqlserver.log" 2>&1 &
 pids+=($!)
 wait_port "$SQL_PORT"
 
-export MONO_IOMAP=all
+# No file watching: the settings pages rewrite web.config, and a restart per write hangs this Mono.
+export MONO_IOMAP=all MONO_MANAGED_WATCHER=disabled
 fastcgi-mono-server4 /applications=/:"$SITE" /socket=tcp:127.0.0.1:"$FCGI_PORT" > "$RUN/fastcgi.log" 2>&1 &
 pids+=($!)
 wait_port "$FCGI_PORT"

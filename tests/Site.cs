@@ -119,7 +119,7 @@ public sealed class Page
     public HtmlDocument Doc = new();
     public Page(string url, string html) { Url = url; Html = html; Doc.LoadHtml(html); }
 
-    public IEnumerable<string> Alerts => Regex.Matches(Html, @"alert\('((?:[^'\\]|\\.)*)'\)").Select(m => Regex.Unescape(m.Groups[1].Value));
+    public IEnumerable<string> Alerts => Regex.Matches(Html, @"<script[^>]*>\s*alert\('((?:[^'\\]|\\.)*)'\)").Select(m => Regex.Unescape(m.Groups[1].Value));
     public string Alert => Alerts.FirstOrDefault();
 
     /// <summary>The element whose id ends with the control's id.</summary>

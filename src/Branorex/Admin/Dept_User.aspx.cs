@@ -66,6 +66,11 @@ namespace Branorex.Admin
         {
             var linkbutton = ((LinkButton)sender);
             object cat_id = linkbutton.CommandArgument;
+            BindCat();
+            dv = DBHelper.Instance.ExeDataSet(users).Tables[0].DefaultView;
+            dv.RowFilter = "keys='" + cat_id.ToString().Replace("'", "''") + "'";
+            rpt_lists.DataSource = dv;
+            rpt_lists.DataBind();
 
          
 
