@@ -222,5 +222,5 @@ public sealed class Client
         return Read(http.PostAsync(url, content).Result);
     }
 
-    public Page Post(string path, string click, Dictionary<string, string> changes = null) => Post(Get(path), click, changes);
+    public Page Post(string path, string click, Dictionary<string, string> changes = null, Dictionary<string, (string name, byte[] data)> files = null) => Post(Get(path), click, changes, files);
 }
