@@ -2,6 +2,7 @@
 # Serves the site (src/) with nginx and fastcgi-mono-server4 on 127.0.0.1, with the stand-ins of stubs/.
 # Settings (environment): PORT (default 8080), FCGI_PORT (PORT+1), SITE (default src), RUN_DIR (default .run),
 # DATA_DIR (default RUN_DIR/data: the stand-in's database files), NO_BUILD=1 to skip the build.
+# slapd (for Active Directory) listens on the port of web.config's adpath, with stubs/ldap's schema and seed entries.
 # The SQL Server stand-in listens on the port of web.config's connection string; a new database is made from app_data/<database>.sql.
 set -euo pipefail
 ROOT="$(cd "$(dirname "$0")" && pwd)"
@@ -16,6 +17,7 @@ CONN="$(grep -o 'Data Source=[^"]*' "$SITE/web.config" | head -1)"
 SQL_PORT="$(echo "$CONN" | sed -n 's/.*Data Source=[^,;]*,\([0-9]*\).*/\1/p')"
 DB="$(echo "$CONN" | sed -n 's/.*Initial Catalog=\([^;]*\).*/\1/p')"
 STUBS="dotnet $ROOT/stubs/bin/Stubs.dll"
+LDAP_PORT="$(grep -o 'LDAP://127.0.0.1:[0-9]*' "$SITE/web.config" | head -1 | sed 's/.*://')"
 [ "${NO_BUILD:-}" = 1 ] || "$ROOT/build.sh"
 
 pids=()
@@ -55,6 +57,15 @@ CONF
 $STUBS sql "$SQL_PORT" "$DATA" > "$RUN/sqlserver.log" 2>&1 &
 pids+=($!)
 wait_port "$SQL_PORT"
+
+if [ ! -d "$RUN/ldap" ]; then
+  mkdir -p "$RUN/ldap"
+  sed "s|@STUBS@|$ROOT/stubs|; s|@RUN@|$RUN|" "$ROOT/stubs/ldap/slapd.conf" > "$RUN/slapd.conf"
+  slapadd -f "$RUN/slapd.conf" -l "$ROOT/stubs/ldap/seed.ldif" > "$RUN/slapadd.log" 2>&1
+fi
+slapd -f "$RUN/slapd.conf" -h "ldap://127.0.0.1:$LDAP_PORT/" -d 0 > "$RUN/slapd.log" 2>&1 &
+pids+=($!)
+wait_port "$LDAP_PORT"
 
 # No file watching: the settings pages rewrite web.config, and a restart per write hangs this Mono.
 export MONO_IOMAP=all MONO_MANAGED_WATCHER=disabled

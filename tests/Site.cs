@@ -18,7 +18,7 @@ public sealed class SiteFixture : IDisposable
     public static readonly string Root = FindRoot();
     public readonly string Dir = Path.Combine(Path.GetTempPath(), "site-" + Guid.NewGuid().ToString("N")[..8]);
     public string SiteDir => Path.Combine(Dir, "src");
-    public readonly int Port = FreePort(), SqlPort = FreePort();
+    public readonly int Port = FreePort(), SqlPort = FreePort(), LdapPort = FreePort();
     public string BaseUrl => "http://127.0.0.1:" + Port;
     readonly Process proc;
 
@@ -26,7 +26,7 @@ public sealed class SiteFixture : IDisposable
     {
         CopyDir(Path.Combine(Root, "src"), SiteDir);
         string config = Path.Combine(SiteDir, "web.config");
-        File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1,14330", "127.0.0.1," + SqlPort));
+        File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1,14330", "127.0.0.1," + SqlPort).Replace("127.0.0.1:3890", "127.0.0.1:" + LdapPort));
         var psi = new ProcessStartInfo("bash", [Path.Combine(Root, "start.sh")]) { RedirectStandardOutput = true, RedirectStandardError = true };
         psi.Environment["PORT"] = Port.ToString();
         psi.Environment["FCGI_PORT"] = FreePort().ToString();

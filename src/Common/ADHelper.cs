@@ -38,7 +38,7 @@ public class ADHelper
             : new DirectoryEntry(WebConfigurationManager.AppSettings["adpath"], user, WebConfigurationManager.AppSettings["adpassword"]);
         DirectorySearcher ds = new DirectorySearcher(entry);
         string k = (key ?? "").Replace("\\", "\\5c").Replace("*", "\\2a").Replace("(", "\\28").Replace(")", "\\29").Replace("\0", "\\00");
-        ds.Filter = "(&(objectClass=user)(objectCategory=person)(samaccountname=*" + k + "*))";
+        ds.Filter = "(&(objectClass=user)(objectCategory=person)(samaccountname=" + (k == "" ? "*" : "*" + k + "*") + "))";
         List<ADUserInfo> list = new List<ADUserInfo>();
         foreach (SearchResult r in ds.FindAll())
         {
