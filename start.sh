@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Serves the site (src/) with nginx and fastcgi-mono-server4 on 127.0.0.1, with the stand-ins of stubs/.
-# Settings (environment): PORT (default 8080), FCGI_PORT (PORT+1), SITE (default src), RUN_DIR (default .run),
+# Settings (environment): PORT (default 8080), FCGI_PORT (PORT+1), EWS_PORT (PORT+2: the Exchange Web Services stand-in), SITE (default src), RUN_DIR (default .run),
 # DATA_DIR (default RUN_DIR/data: the stand-in's database files), NO_BUILD=1 to skip the build.
 # slapd (for Active Directory) listens on the port of web.config's adpath, with stubs/ldap's schema and seed entries.
 # The SQL Server stand-in listens on the port of web.config's connection string; a new database is made from app_data/<database>.sql.
@@ -9,6 +9,7 @@ ROOT="$(cd "$(dirname "$0")" && pwd)"
 SITE="$(cd "${SITE:-$ROOT/src}" && pwd)"
 PORT="${PORT:-8080}"
 FCGI_PORT="${FCGI_PORT:-$((PORT + 1))}"
+EWS_PORT="${EWS_PORT:-$((PORT + 2))}"
 RUN="${RUN_DIR:-$ROOT/.run}"
 mkdir -p "$RUN/nginx"
 RUN="$(cd "$RUN" && pwd)"
@@ -67,6 +68,10 @@ slapd -f "$RUN/slapd.conf" -h "ldap://127.0.0.1:$LDAP_PORT/" -d 0 > "$RUN/slapd.
 pids+=($!)
 wait_port "$LDAP_PORT"
 
+$STUBS ews "$EWS_PORT" "$RUN/ews" > "$RUN/ews.log" 2>&1 &
+pids+=($!)
+wait_port "$EWS_PORT"
+
 # No file watching: the settings pages rewrite web.config, and a restart per write hangs this Mono.
 export MONO_IOMAP=all MONO_MANAGED_WATCHER=disabled
 fastcgi-mono-server4 /applications=/:"$SITE" /socket=tcp:127.0.0.1:"$FCGI_PORT" > "$RUN/fastcgi.log" 2>&1 &
@@ -75,5 +80,6 @@ wait_port "$FCGI_PORT"
 nginx -c "$RUN/nginx/nginx.conf" > "$RUN/nginx/out.log" 2>&1 &
 pids+=($!)
 wait_port "$PORT"
+echo "Exchange Web Services stand-in: http://127.0.0.1:$EWS_PORT/EWS/Exchange.asmx (messages in $RUN/ews)"
 echo "Site: http://127.0.0.1:$PORT/Vote/Admin/Default.aspx"
 wait

@@ -18,7 +18,7 @@ public sealed class SiteFixture : IDisposable
     public static readonly string Root = FindRoot();
     public readonly string Dir = Path.Combine(Path.GetTempPath(), "site-" + Guid.NewGuid().ToString("N")[..8]);
     public string SiteDir => Path.Combine(Dir, "src");
-    public readonly int Port = FreePort(), SqlPort = FreePort(), LdapPort = FreePort();
+    public readonly int Port = FreePort(), SqlPort = FreePort(), LdapPort = FreePort(), EwsPort = FreePort();
     public string BaseUrl => "http://127.0.0.1:" + Port;
     readonly Process proc;
 
@@ -33,6 +33,7 @@ public sealed class SiteFixture : IDisposable
         psi.Environment["SITE"] = SiteDir;
         psi.Environment["RUN_DIR"] = Path.Combine(Dir, "run");
         psi.Environment["NO_BUILD"] = "1";
+        psi.Environment["EWS_PORT"] = EwsPort.ToString();
         proc = Process.Start(psi);
         var log = new StringBuilder();
         proc.ErrorDataReceived += (s, e) => { lock (log) log.AppendLine(e.Data); };

@@ -46,7 +46,7 @@ public class AppHelper
                 {
                     g.DrawImage(img, 0, 0, w, h);
                 }
-                bmp.Save(HttpContext.Current.Server.MapPath(file), ext.ToLower() == ".png" ? ImageFormat.Png : ext.ToLower() == ".gif" ? ImageFormat.Gif : ImageFormat.Jpeg);
+                bmp.Save(HttpContext.Current.Server.MapPath(file), ext.ToLower() == ".png" ? ImageFormat.Png : ext.ToLower() == ".gif" ? ImageFormat.Gif : ext.ToLower() == ".bmp" ? ImageFormat.Bmp : ImageFormat.Jpeg);
             }
         }
         return file;
