@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.Data.SqlClient;
 
@@ -31,14 +32,17 @@ namespace Vote
             return ExeNonquery(sql, null);
         }
 
-        public int ExeNonquery(string sql, SqlParameter[] parms)
+        /// <summary>
+        /// 打开连接执行 work，之后关闭连接、放开参数（参数可以再用）
+        /// </summary>
+        private T Run<T>(string sql, SqlParameter[] parms, Func<SqlCommand, T> work)
         {
             using (SqlCommand cmd = CreateCommand(sql, parms))
             {
                 cmd.Connection.Open();
                 try
                 {
-                    return cmd.ExecuteNonQuery();
+                    return work(cmd);
                 }
                 finally
                 {
@@ -46,6 +50,11 @@ namespace Vote
                     cmd.Connection.Close();
                 }
             }
+        }
+
+        public int ExeNonquery(string sql, SqlParameter[] parms)
+        {
+            return Run(sql, parms, cmd => cmd.ExecuteNonQuery());
         }
 
         public DataSet ExeDataSet(string sql)
@@ -60,18 +69,7 @@ namespace Vote
 
         public object ExeScalar(string sql)
         {
-            using (SqlCommand cmd = CreateCommand(sql, null))
-            {
-                cmd.Connection.Open();
-                try
-                {
-                    return cmd.ExecuteScalar();
-                }
-                finally
-                {
-                    cmd.Connection.Close();
-                }
-            }
+            return Run(sql, null, cmd => cmd.ExecuteScalar());
         }
 
         public SqlDataReader ExeDataReader(string sql)

@@ -128,7 +128,7 @@ public sealed class Engine : IDisposable
 
     object Scalar(string expr)
     {
-        var o = Query("SELECT " + expr, false);
+        var o = Query("SELECT " + expr);
         return o.Rows.Count > 0 ? o.Rows[0][0] : DBNull.Value;
     }
 
@@ -171,8 +171,8 @@ public sealed class Engine : IDisposable
                 return;
             case "truncate":
                 string table = t[^1].Text;
-                Query("DELETE FROM \"" + table + "\"", false);
-                Query("DELETE FROM sqlite_sequence WHERE name='" + table.Replace("'", "''") + "' COLLATE NOCASE", false);
+                Query("DELETE FROM \"" + table + "\"");
+                Query("DELETE FROM sqlite_sequence WHERE name='" + table.Replace("'", "''") + "' COLLATE NOCASE");
                 output.Add(new Outcome { Count = 0, Cmd = 0xC4 });
                 return;
             case "exec": case "execute":
@@ -183,12 +183,12 @@ public sealed class Engine : IDisposable
                 output.Add(new Outcome { Count = 0, Cmd = 0xC3 });
                 return;
             case "select" when SelectAssigns(t, out var names, out var rest):
-                var r = Query(Translate(rest), true);
+                var r = Query(Translate(rest));
                 foreach (var row in r.Rows)
                     for (int i = 0; i < names.Count; i++) vars[names[i]] = row[i];
                 return;
         }
-        var o = Query(Translate(t), true);
+        var o = Query(Translate(t));
         o.Cmd = first switch { "insert" => 0xC3, "update" => 0xC5, "delete" => 0xC4, "select" => 0xC1, _ => 0 };
         if (o.Columns != null || o.Cmd != 0) output.Add(o);
     }
@@ -250,7 +250,7 @@ public sealed class Engine : IDisposable
     }
 
     /// <summary>Runs translated SQL; a result set when it has columns, else the rows changed.</summary>
-    Outcome Query(string sql, bool addVars)
+    Outcome Query(string sql)
     {
         using var cmd = Db.CreateCommand();
         cmd.CommandText = sql;
