@@ -43,7 +43,7 @@ http {
   server {
     listen 127.0.0.1:$PORT;
     root $SITE;
-    location ~* ^/(app_data|bin|obj)/ { deny all; }
+    location ~* ^/(app_data|bin|obj|Helpdesk/dbback)/ { deny all; }
     location / {
       include /etc/nginx/fastcgi_params;
       fastcgi_param PATH_INFO "";

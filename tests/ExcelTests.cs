@@ -11,7 +11,12 @@ public class ExcelTests(SiteFixture site)
         IWorkbook wb = xls ? new HSSFWorkbook() : new XSSFWorkbook();
         var s = wb.CreateSheet(sheet);
         for (int r = 0; r < rows.Length; r++)
-            for (int c = 0; c < rows[r].Length; c++) (s.GetRow(r) ?? s.CreateRow(r)).CreateCell(c).SetCellValue(rows[r][c]);
+            for (int c = 0; c < rows[r].Length; c++)
+            {
+                var cell = (s.GetRow(r) ?? s.CreateRow(r)).CreateCell(c);
+                if (rows[r][c].StartsWith('=')) cell.SetCellFormula(rows[r][c][1..]); else cell.SetCellValue(rows[r][c]);
+            }
+        wb.GetCreationHelper().CreateFormulaEvaluator().EvaluateAll(); // the results Excel saves
         var ms = new MemoryStream();
         wb.Write(ms);
         return ms.ToArray();
@@ -53,9 +58,10 @@ public class ExcelTests(SiteFixture site)
         const string page = "/Appleave/AppLeave/ImportData.aspx";
         Refusals(c, page, "没有找到《员工年休假病假》工作表");
         var head = new[] { "登录名", "员工号", "年休假天数", "病假天数", "所属年份" };
-        Assert.Equal("操作成功", c.Post(c.Get(page), "Button1", null, File("fudExcel", "leave.xlsx", Book(false, "员工年休假病假", head, ["leave1", "L1", "5", "1.5", "2026"]))).Alert);
+        Assert.Equal("操作成功", c.Post(c.Get(page), "Button1", null, File("fudExcel", "leave.xlsx", Book(false, "员工年休假病假", head, ["leave1", "L1", "5", "1.5", "2026"], ["leave2", "L2", "=5+2", "", "2026"]))).Alert);
         c.Post(c.Get(page), "Button1", null, File("fudExcel", "leave.xls", Book(true, "员工年休假病假", head, ["leave1", "L1", "10", "2", "2026"])));
         Assert.Equal("4800|960|2026|1", site.Sql("select annualhours||'|'||sickhours||'|'||year||'|'||count(*) from leave_data where username='leave1' and staffcode='L1'"));
+        Assert.Equal("3360|0", site.Sql("select annualhours||'|'||sickhours from leave_data where username='leave2'"));
     }
 
     [Fact] // J21

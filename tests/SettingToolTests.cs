@@ -16,6 +16,7 @@ public class SettingToolTests(SiteFixture site)
 
         Assert.StartsWith("操作成功", c.Post(Page, "btn_back").Alert);
         var backup = Directory.GetFiles(Path.Combine(site.SiteDir, "Helpdesk", "dbback"), "vote_*.bak").Single();
+        Assert.Throws<AggregateException>(() => c.Bytes("/Helpdesk/dbback/" + Path.GetFileName(backup))); // not served
         using (var db = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + backup))
         {
             db.Open();

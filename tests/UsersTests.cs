@@ -21,15 +21,16 @@ public class UsersTests(SiteFixture site)
         var c = site.SignIn();
         AddDept(c, "列表甲部");
         long one = User("list1", "列表一", "列表甲部");
-        User("list2", "列表二", "列表乙部");
+        User("list2", "列表二 O''Brien", "列表乙部");
         site.Sql($"insert into users_usersinroles(uid,rolename) values({one},'编辑')");
         var p = c.Get("/Dotnet/Admin/users_lists.aspx");
         Assert.Contains("list1", p.Html);
         var byDept = c.Post(p, "ddl_dept", new() { ["ddl_dept"] = "列表甲部" }).Html;
         Assert.Contains("list1", byDept);
         Assert.DoesNotContain("list2", byDept);
-        var found = c.Post(p, "btnsearch", new() { ["txt_key"] = "列表二" }).Html;
+        var found = c.Post(p, "btnsearch", new() { ["txt_key"] = "O'Brien" }).Html;
         Assert.DoesNotContain("list1", found);
+        Assert.Contains("list2", found);
         Assert.Equal("操作成功", c.Post(p, "btn_del", new() { ["hf_ids"] = one.ToString() }).Alert);
         Assert.Equal(0, site.Count($"select (select count(*) from users_users where uid={one})+(select count(*) from users_usersinroles where uid={one})"));
     }
@@ -125,9 +126,11 @@ public class UsersTests(SiteFixture site)
     [Fact] // J32
     public void PinyinInitialsComeFromDisplayNames()
     {
-        long uid = User("py1", "张三");
-        Assert.Equal("操作成功", site.SignIn().Post("/Dotnet/Admin/xfpinyin.aspx", "btn_fix_pin").Alert);
-        Assert.Equal("ZS", site.Sql($"select pinyin from users_users where uid={uid}"));
+        long uid = User("py1", "张三王鑫");
+        var p = site.SignIn().Post("/Dotnet/Admin/xfpinyin.aspx", "btn_fix_pin");
+        Assert.Equal("操作成功", p.Alert);
+        Assert.Equal("ZSWX", site.Sql($"select pinyin from users_users where uid={uid}"));
+        Assert.Contains("ZSWX", p.Node("GridView1").InnerText);
     }
 
     static byte[] Bmp(int w, int h)

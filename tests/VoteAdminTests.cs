@@ -31,7 +31,7 @@ public class VoteAdminTests(SiteFixture site)
     public void VotesAreListedFilteredStarredAndDeleted()
     {
         var (cat, sid) = site.NewVote("列表测试甲");
-        site.Sql("insert into vote_subject(votename,catid,iscurrent) values('列表测试乙',0,0)");
+        site.Sql("insert into vote_subject(votename,catid,iscurrent) values('列表测试乙',0,0); insert into vote_subject(votename,catid,iscurrent) values('Women''s Day',0,0)");
         var c = site.SignIn();
         var p = c.Get("/Vote/Admin/Vote_Lists.aspx");
         Assert.Contains("列表测试甲", p.Html);
@@ -40,6 +40,7 @@ public class VoteAdminTests(SiteFixture site)
         Assert.Contains("列表测试甲", byCat);
         Assert.DoesNotContain("列表测试乙", byCat);
         Assert.DoesNotContain("列表测试甲", c.Post(p, "btn_search", new() { ["txt_key"] = "测试乙" }).Node("GridView1").InnerText);
+        Assert.Contains("Women's Day", c.Post(p, "btn_search", new() { ["txt_key"] = "Women's Day" }).Node("GridView1").InnerText);
         Assert.Contains("images/onCorrect.gif", p.Doc.DocumentNode.SelectSingleNode("//tr[contains(., '列表测试甲')]").OuterHtml);
         long other = site.Count("select id from vote_subject where votename='列表测试乙'");
         p = c.Post(p, p.RowField("列表测试乙", "ImageButton1"));
@@ -98,6 +99,7 @@ public class VoteAdminTests(SiteFixture site)
         var (_, sid) = site.NewVote("候选人维护");
         site.Sql("insert into users_dept(catname,orderid) values('研发部',1)");
         var c = site.SignIn();
+        c.Get($"/Vote/poll_0.aspx?sid={sid}&id={site.Candidates(sid, "赵六")[0]}");
         var p = c.Get("/Vote/Admin/Vote_Candidate_Add.aspx");
         Assert.NotNull(p.Doc.DocumentNode.SelectSingleNode("//select[@id='pop_dept']/option[@value='研发部']"));
         Assert.Equal("textarea", p.Node("intro_content").Name);
@@ -106,6 +108,7 @@ public class VoteAdminTests(SiteFixture site)
         Assert.Equal("操作成功,您可以继续添加候选人", c.Post(p, "createBTN", fields).Alert);
         Assert.Equal("用户名已经存在", c.Post(c.Get("/Vote/Admin/Vote_Candidate_Add.aspx"), "createBTN", fields).Alert);
         long id = site.Count($"select id from vote_candidate where username='王五' and sid={sid}");
+        Assert.Contains("王五", c.Get($"/Vote/poll_0.aspx?sid={sid}&id={id}").Node("staffs").InnerText);
         Assert.Equal("A001|研发部|<p>十年老员工</p>|3", site.Sql($"select staffcode||'|'||dept||'|'||intro||'|'||orderid from vote_candidate where id={id}"));
         var edit = c.Get("/Vote/Admin/Vote_Candidate_Add.aspx?id=" + id);
         Assert.Equal("<p>十年老员工</p>", edit.Value("intro_content"));

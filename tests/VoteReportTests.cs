@@ -8,12 +8,12 @@ public class VoteReportTests(SiteFixture site)
     public void VoteUsersAreAddedByMovingThemRight()
     {
         var (_, sid) = site.NewVote("账户投票", voteby: "votebyusername");
-        site.Sql("insert into vote_users(username,staffcode,dept,pwd) values('郑一','Z1','质检部','1'); insert into vote_users(username,staffcode,dept,pwd) values('郑二','Z2','仓储部','2')");
+        site.Sql("insert into vote_users(username,staffcode,dept,pwd) values('郑一','Z1','O''Neil组','1'); insert into vote_users(username,staffcode,dept,pwd) values('郑二','Z2','仓储部','2')");
         long z1 = site.Count("select id from vote_users where staffcode='Z1'"), z2 = site.Count("select id from vote_users where staffcode='Z2'");
         var c = site.SignIn();
         var add = c.Get("/Vote/Admin/Vote_addvoteuser.aspx?sid=" + sid);
         Assert.Contains("郑一", add.Node("BhMover1_leftlstbox").InnerText);
-        var byDept = c.Post(add, "ddl_dept", new() { ["ddl_dept"] = "质检部" });
+        var byDept = c.Post(add, "ddl_dept", new() { ["ddl_dept"] = "O'Neil组" });
         Assert.DoesNotContain("郑二", byDept.Node("BhMover1_leftlstbox").InnerText);
         var right = new Dictionary<string, string> { ["BhMover1_right"] = $"%E9%83%91%E4%B8%80:{z1},%E9%83%91%E4%BA%8C:{z2}" };
         Assert.Contains("voteuserbysid.aspx?sid=" + sid, c.Post(add, "Close", right).Html);
@@ -22,7 +22,7 @@ public class VoteReportTests(SiteFixture site)
         var list = c.Get("/Vote/Admin/voteuserbysid.aspx?sid=" + sid);
         Assert.Equal("账户投票", list.Value("lbl_votename"));
         Assert.Contains("郑二", list.Node("GridView1").InnerText);
-        var filtered = c.Post(list, "ddl_dept", new() { ["ddl_dept"] = "质检部" }).Node("GridView1").InnerText;
+        var filtered = c.Post(list, "ddl_dept", new() { ["ddl_dept"] = "O'Neil组" }).Node("GridView1").InnerText;
         Assert.Contains("郑一", filtered);
         Assert.DoesNotContain("郑二", filtered);
     }

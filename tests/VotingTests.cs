@@ -155,6 +155,7 @@ public class VotingTests(SiteFixture site)
         var (_, ipSid) = site.NewVote("IP多选", voteby: "votebyip", counts: 2, maxperperson: 60, theme: 2);
         var ipIds = site.Candidates(ipSid, "丁");
         Assert.Equal("投票成功", Poll(new Client(site), ipSid, ipIds).Alert);
+        site.Sql($"update vote_votingdetail set votedate=strftime('%Y-%m-%d %H:%M:%f', votedate, '-90 minutes') where sid={ipSid}");
         Assert.Equal("该IP已经进行投票，60小时只能投一次。!", Poll(new Client(site), ipSid, ipIds).Alert);
     }
 
@@ -172,6 +173,7 @@ public class VotingTests(SiteFixture site)
         foreach (var result in new[] { c.Get("/Vote/result_0.aspx?sid=" + sid), c.Get("/Vote/result_0.aspx") })
         {
             Assert.Contains("<h1>结果投票</h1>", result.Html);
+            Assert.Matches(@"<title>\s*结果投票\s*</title>", result.Html);
             Assert.True(result.Html.IndexOf("陈二") < result.Html.IndexOf("冯一"));
         }
     }

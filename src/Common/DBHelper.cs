@@ -72,9 +72,9 @@ namespace Vote
             return Run(sql, null, cmd => cmd.ExecuteScalar());
         }
 
-        public SqlDataReader ExeDataReader(string sql)
+        public SqlDataReader ExeDataReader(string sql, SqlParameter[] parms = null)
         {
-            SqlCommand cmd = CreateCommand(sql, null);
+            SqlCommand cmd = CreateCommand(sql, parms);
             cmd.Connection.Open();
             return cmd.ExecuteReader(CommandBehavior.CloseConnection);
         }

@@ -24,6 +24,7 @@ public class ExcelHelper
     {
         DataTable dt = new DataTable(sheet.SheetName);
         DataFormatter f = new DataFormatter();
+        f.UseCachedValuesForFormulaCells = true; // 公式取保存的结果，如 OLE DB
         IRow head = sheet.GetRow(sheet.FirstRowNum);
         if (head == null)
             return dt;

@@ -79,7 +79,7 @@ end";
     public static string GetUserRolesString(int uid)
     {
         string roles = "";
-        using (SqlDataReader dr = Vote.DBHelper.Instance.ExeDataReader(" select rolename from users_usersinroles where uid=" + uid + " order by rolename asc "))
+        using (SqlDataReader dr = Vote.DBHelper.Instance.ExeDataReader(" select rolename from users_usersinroles where uid=@uid order by rolename asc ", new SqlParameter[] { new SqlParameter("@uid", uid) }))
         {
             while (dr.Read())
                 roles += dr["rolename"] + ";";

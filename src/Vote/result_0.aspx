@@ -1,6 +1,6 @@
 <%@ Page Language="C#" AutoEventWireup="true" Inherits="Vote.Result_0" %>
 <!DOCTYPE html>
-<html><head><meta charset="utf-8" /><title>投票结果</title></head>
+<html><head runat="server"><meta charset="utf-8" /><title>投票结果</title></head>
 <body>
 <h1><asp:Literal ID="lt_title" runat="server" /></h1>
 <table class="result"><tr><th>候选人</th><th>票数</th></tr>

@@ -309,7 +309,7 @@ public sealed class Engine : IDisposable
 
     static readonly Dictionary<string, string> Functions = new() { ["isnull"] = "ifnull", ["len"] = "length", ["getdate"] = "getdate" };
 
-    /// <summary>T-SQL tokens to SQLite text: top N → limit N, no table hints, N'' and [] quoting, sysobjects,
+    /// <summary>T-SQL tokens to SQLite text: top N → limit N, no table hints, N'' and [] quoting, '..' + x → ||, sysobjects,
     /// create table types (identity → autoincrement, text columns without case).</summary>
     static string Translate(List<Tok> src)
     {
@@ -359,6 +359,7 @@ public sealed class Engine : IDisposable
                     text += " COLLATE NOCASE";
                 }
             }
+            else if (k.Is("+") && (t[i - 1].Kind == T.Str || t[i + 1].Kind == T.Str)) text = "||";
             else if (k.Kind == T.Var && k.L.StartsWith("@@"))
                 text = k.L switch { "@@identity" => "last_insert_rowid()", "@@rowcount" => "changes()", _ => "0" };
             sb.Append(text).Append(' ');

@@ -96,6 +96,8 @@ namespace Appleave.AppLeave
 
                    
                     name = row["登录名"].ToString().Replace("'", "''");
+                    annual = 0;
+                    sick = 0;
 
                     try
                     {

@@ -14,8 +14,7 @@ function batch(url) { var ids = checkedIds(); if (ids == '') { alert('请先选�
 <asp:Button ID="btn_del" runat="server" Text="删除选中" OnClick="btn_del_Click" OnClientClick="return confirm('确定删除？');" />
 <a href="#" onclick="return batch('user_movedept.aspx?uids=');">移动部门</a> <a href="#" onclick="return batch('users_setright.aspx?uids=');">设置角色</a>
 <a href="#" onclick="return batch('../../Vote/Admin/EditUser_batch.aspx?uids=');">批量修改部门</a>
-<asp:SqlDataSource ID="SqlDataSource1" runat="server" ConnectionString="<%$ ConnectionStrings:connectionString %>" SelectCommand="select uid, username, displayname, department, email from users_users order by uid desc"
- FilterExpression="('{0}' = '' or department = '{0}') and (username like '%{1}%' or displayname like '%{1}%')">
-<FilterParameters><asp:ControlParameter ControlID="ddl_dept" PropertyName="SelectedValue" ConvertEmptyStringToNull="false" /><asp:ControlParameter ControlID="txt_key" PropertyName="Text" ConvertEmptyStringToNull="false" /></FilterParameters>
+<asp:SqlDataSource ID="SqlDataSource1" runat="server" ConnectionString="<%$ ConnectionStrings:connectionString %>" SelectCommand="select uid, username, displayname, department, email from users_users where (@dept = '' or department = @dept) and (username like '%' + @key + '%' or displayname like '%' + @key + '%') order by uid desc">
+<SelectParameters><asp:ControlParameter Name="dept" ControlID="ddl_dept" PropertyName="SelectedValue" ConvertEmptyStringToNull="false" /><asp:ControlParameter Name="key" ControlID="txt_key" PropertyName="Text" ConvertEmptyStringToNull="false" /></SelectParameters>
 </asp:SqlDataSource>
 </asp:Content>

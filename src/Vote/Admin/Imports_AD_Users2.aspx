@@ -2,7 +2,7 @@
 <!DOCTYPE html>
 <html><head><meta charset="utf-8" /><title>按路径导入域用户</title></head>
 <body><form id="form1" runat="server">
-LDAP 路径 <asp:TextBox ID="txt_ad" runat="server" Width="400" Text="LDAP://127.0.0.1:3890/dc=example,dc=org" /><br />
+LDAP 路径 <asp:TextBox ID="txt_ad" runat="server" Width="400" /><br />
 测试用户 <asp:TextBox ID="txt_username" runat="server" /> <asp:Button ID="btn_test" runat="server" Text="测试" OnClick="btn_test_Click1" />
 <asp:Button ID="btn_imports" runat="server" Text="导入数据" OnClick="btn_imports_Click" />
 </form></body></html>

@@ -139,6 +139,7 @@ namespace Vote.Admin
             Cache.Remove("candidate_id_" + id);
 
             Cache.Remove("vote_" + ddl_archives.SelectedItem.Value);
+            Cache.Remove("candi_" + ddl_archives.SelectedItem.Value);
             Helper.Result(this, "操作成功,您可以继续添加候选人", "Vote_Candidate_Add.aspx");
         }
 
@@ -171,6 +172,7 @@ namespace Vote.Admin
             Cache.Remove("candidate_id_" + id);
 
             Cache.Remove("vote_" + ddl_archives.SelectedItem.Value);
+            Cache.Remove("candi_" + ddl_archives.SelectedItem.Value);
             Helper.Result(this, "操作成功", "Vote_Candidate_Lists.aspx");
         }
 
@@ -178,6 +180,7 @@ namespace Vote.Admin
         {
             DBHelper.Instance.ExeNonquery(" delete from vote_candidate where id=" + id);
             Cache.Remove("vote_" + ddl_archives.SelectedItem.Value);
+            Cache.Remove("candi_" + ddl_archives.SelectedItem.Value);
             Helper.Result(this, "操作成功", "Vote_Candidate_Lists.aspx");
         }
 

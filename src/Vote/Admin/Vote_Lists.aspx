@@ -13,9 +13,8 @@
 </Columns>
 </asp:GridView>
 <asp:LinkButton ID="lb_delete" runat="server" Text="删除选中" OnClick="lb_delete_Click" OnClientClick="return confirm('确定删除？');" />
-<asp:SqlDataSource ID="SqlDataSource1" runat="server" ConnectionString="<%$ ConnectionStrings:connectionString %>" SelectCommand="select id, votename, voteby, catid, iscurrent from vote_subject order by id desc"
- FilterExpression="({0} = 0 or catid = {0}) and votename like '%{1}%'">
-<FilterParameters><asp:ControlParameter ControlID="DropDownList1" PropertyName="SelectedValue" ConvertEmptyStringToNull="false" /><asp:ControlParameter ControlID="txt_key" PropertyName="Text" ConvertEmptyStringToNull="false" /></FilterParameters>
+<asp:SqlDataSource ID="SqlDataSource1" runat="server" ConnectionString="<%$ ConnectionStrings:connectionString %>" SelectCommand="select id, votename, voteby, catid, iscurrent from vote_subject where (@catid = 0 or catid = @catid) and votename like '%' + @key + '%' order by id desc">
+<SelectParameters><asp:ControlParameter Name="catid" ControlID="DropDownList1" PropertyName="SelectedValue" Type="Int32" DefaultValue="0" /><asp:ControlParameter Name="key" ControlID="txt_key" PropertyName="Text" ConvertEmptyStringToNull="false" /></SelectParameters>
 </asp:SqlDataSource>
 <asp:SqlDataSource ID="SqlDataSource2" runat="server" ConnectionString="<%$ ConnectionStrings:connectionString %>" SelectCommand="select id, name from vote_category order by orderid asc" />
 </asp:Content>

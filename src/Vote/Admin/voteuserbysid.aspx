@@ -7,9 +7,7 @@
 <Columns><asp:BoundField DataField="username" HeaderText="姓名" /><asp:BoundField DataField="staffcode" HeaderText="员工号" /><asp:BoundField DataField="dept" HeaderText="部门" /></Columns>
 </asp:GridView>
 <asp:SqlDataSource ID="SqlDataSource1" runat="server" ConnectionString="<%$ ConnectionStrings:connectionString %>"
- SelectCommand="select vote_users.username, vote_users.staffcode, vote_users.dept from vote_users inner join vote_subjects_users on vote_users.id=vote_subjects_users.uid where vote_subjects_users.sid=@sid order by vote_users.dept, vote_users.username"
- FilterExpression="'{0}' = '' or dept = '{0}'">
-<SelectParameters><asp:QueryStringParameter Name="sid" QueryStringField="sid" Type="Int32" DefaultValue="0" /></SelectParameters>
-<FilterParameters><asp:ControlParameter ControlID="ddl_dept" PropertyName="SelectedValue" ConvertEmptyStringToNull="false" /></FilterParameters>
+ SelectCommand="select vote_users.username, vote_users.staffcode, vote_users.dept from vote_users inner join vote_subjects_users on vote_users.id=vote_subjects_users.uid where vote_subjects_users.sid=@sid and (@dept = '' or vote_users.dept = @dept) order by vote_users.dept, vote_users.username">
+<SelectParameters><asp:QueryStringParameter Name="sid" QueryStringField="sid" Type="Int32" DefaultValue="0" /><asp:ControlParameter Name="dept" ControlID="ddl_dept" PropertyName="SelectedValue" ConvertEmptyStringToNull="false" /></SelectParameters>
 </asp:SqlDataSource>
 </asp:Content>

@@ -169,7 +169,7 @@ namespace Vote.vote
             {
                 // 判断该IP是否已经在指定时间内投过票了（相对时间）.
                 // 默认的投票方式是：一个IP只能在指定时间内投一次
-                DateTime dt_temp = DateTime.Now.AddMinutes(0 - float.Parse(this.hf_maxperson.Value));
+                DateTime dt_temp = DateTime.Now.AddHours(0 - float.Parse(this.hf_maxperson.Value));
                 int vote_result = CountRows("  select count(*)     from vote_votingdetail  WITH(NOLOCK) where votedate>@votedate and voteip=@voteip and sid=" + sid,
                     new SqlParameter("@votedate", dt_temp), new SqlParameter("@voteip", ip));
                 if (vote_result > 0)
