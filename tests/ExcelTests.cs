@@ -49,6 +49,8 @@ public class ExcelTests(SiteFixture site)
         Assert.Equal("导入一|E1|导入部|i1@example.org", site.Sql("select displayname||'|'||staffcode||'|'||department||'|'||email from users_users where username='imp1'"));
         Assert.Equal("imp2|1", site.Sql("select displayname||'|'||count(*) from users_users where username='imp2'"));
         Assert.EndsWith("/Vote/deny.aspx", SignsIn("imp1", "pw"));
+        c.Post(c.Get(page), "Button1", new() { ["cb_deletemember"] = "on" }, File("fudExcel", "staff.xls", book));
+        Assert.Equal("admin,imp1,imp2", site.Sql("select group_concat(username) from (select username from users_users order by username)"));
     }
 
     [Fact] // J42

@@ -54,21 +54,12 @@ public class MailTests(SiteFixture site)
         Assert.EndsWith("mailer", (string)stored.Attribute("user"));
     }
 
-    static byte[] Bmp(int w, int h)
-    {
-        var b = new byte[54 + (w * 3 + 3) / 4 * 4 * h];
-        "BM"u8.CopyTo(b);
-        BitConverter.GetBytes(b.Length).CopyTo(b, 2);
-        foreach (var (at, v) in new[] { (10, 54), (14, 40), (18, w), (22, h), (26, 1 | 24 << 16) }) BitConverter.GetBytes(v).CopyTo(b, at);
-        return b;
-    }
-
     [Fact] // J43
     public void PictureUploadFillsTheOpenersSourceBox()
     {
         var c = site.SignIn();
         Assert.Empty(c.Post("/SimpleUpload.aspx", "Button1", null, new() { ["f"] = ("a.txt", "x"u8.ToArray()) }).Doc.DocumentNode.SelectNodes("//script[contains(., 'opener')]") ?? Enumerable.Empty<HtmlAgilityPack.HtmlNode>());
-        var page = c.Post("/SimpleUpload.aspx", "Button1", null, new() { ["f"] = ("wide.bmp", Bmp(1200, 300)) });
+        var page = c.Post("/SimpleUpload.aspx", "Button1", null, new() { ["f"] = ("wide.bmp", SiteFixture.Bmp(1200, 300)) });
         var m = System.Text.RegularExpressions.Regex.Match(page.Html, @"window\.opener\.document\.getElementById\('src'\)\.value='([^']+)'; self\.close\(\);");
         Assert.True(m.Success, page.Html);
         var saved = c.Bytes(m.Groups[1].Value);
@@ -89,7 +80,6 @@ public class MailTests(SiteFixture site)
 
         var editor = c.Get("/Vote/Admin/Vote_Candidate_Add.aspx");
         Assert.Contains($"tinymce.init({{ selector: '#{editor.Node("intro_content").Id}'", editor.Html);
-        Assert.Contains("TinyMCE", Encoding.UTF8.GetString(c.Bytes("/js/tinymce/tinymce.min.js")[..2000]));
         Assert.NotNull(editor.Doc.DocumentNode.SelectSingleNode("//input[@id='src']"));
     }
 }

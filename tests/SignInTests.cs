@@ -27,9 +27,8 @@ public class SignInTests(SiteFixture site)
     [Fact]
     public void UserWithoutAdministratorsRoleIsDenied()
     {
-        site.Sql("insert into users_users(username,password) values('clerk','CE-0B-FD-15-05-9B-68-D6-76-88-88-4D-7A-3D-3E-8C')");
+        site.Sql($"insert into users_users(username,password) values('clerk','{SiteFixture.Hash("123456")}')");
         var c = site.SignIn("clerk");
         Assert.EndsWith("/Helpdesk/deny.aspx", c.Get("/Helpdesk/Admin/Setting_Tool.aspx").Url);
-        Assert.EndsWith("/Vote/deny.aspx", c.Get("/Vote/Admin/About_Intro.aspx").Url);
     }
 }

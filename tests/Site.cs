@@ -46,6 +46,19 @@ public sealed class SiteFixture : IDisposable
 
     public string AppData(string file) => Path.Combine(SiteDir, "app_data", file);
 
+    /// <summary>A password as the site stores it (Helper.Encrypt).</summary>
+    public static string Hash(string s) => BitConverter.ToString(System.Security.Cryptography.MD5.HashData(Encoding.Unicode.GetBytes(s)));
+
+    /// <summary>A black w×h picture, 24-bit BMP.</summary>
+    public static byte[] Bmp(int w, int h)
+    {
+        var b = new byte[54 + (w * 3 + 3) / 4 * 4 * h];
+        "BM"u8.CopyTo(b);
+        BitConverter.GetBytes(b.Length).CopyTo(b, 2);
+        foreach (var (at, v) in new[] { (10, 54), (14, 40), (18, w), (22, h), (26, 1 | 24 << 16) }) BitConverter.GetBytes(v).CopyTo(b, at);
+        return b;
+    }
+
     /// <summary>Runs SQL on the stand-in's database file; the first value of the first row.</summary>
     public object Sql(string sql)
     {

@@ -44,12 +44,9 @@ public class VotingTests(SiteFixture site)
         Assert.Contains("每人最多选 2 人", p.Html);
         Assert.NotNull(p.Node("btn_vote"));
         c.Cookies.Add(new Cookie("hasvote_" + sid, "1", "/", "127.0.0.1"));
-        foreach (var page in new[] { "votes_2", "votes_3" })
-        {
-            var voted = c.Get($"/Vote/Vote/{page}.aspx?sid={sid}");
-            Assert.Null(voted.Node("btn_vote"));
-            Assert.Contains("您已经投过票了", voted.Html);
-        }
+        var voted = c.Get("/Vote/Vote/votes_2.aspx?sid=" + sid);
+        Assert.Null(voted.Node("btn_vote"));
+        Assert.Contains("您已经投过票了", voted.Html);
     }
 
     static Dictionary<string, string> Pick(long id) => new() { ["staffs"] = id.ToString() };

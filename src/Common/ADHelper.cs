@@ -32,13 +32,9 @@ public class ADHelper
 
     public static List<ADUserInfo> SearchAdUsers(string key)
     {
-        string user = WebConfigurationManager.AppSettings["aduser"];
-        DirectoryEntry entry = string.IsNullOrEmpty(user)
-            ? new DirectoryEntry(WebConfigurationManager.AppSettings["adpath"])
-            : new DirectoryEntry(WebConfigurationManager.AppSettings["adpath"], user, WebConfigurationManager.AppSettings["adpassword"]);
+        DirectoryEntry entry = new DirectoryEntry(WebConfigurationManager.AppSettings["adpath"], WebConfigurationManager.AppSettings["aduser"], WebConfigurationManager.AppSettings["adpassword"]);
         DirectorySearcher ds = new DirectorySearcher(entry);
-        string k = (key ?? "").Replace("\\", "\\5c").Replace("*", "\\2a").Replace("(", "\\28").Replace(")", "\\29").Replace("\0", "\\00");
-        ds.Filter = "(&(objectClass=user)(objectCategory=person)(samaccountname=" + (k == "" ? "*" : "*" + k + "*") + "))";
+        ds.Filter = "(&(objectClass=user)(objectCategory=person)(samaccountname=" + (key == "" ? "*" : "*" + key + "*") + "))";
         List<ADUserInfo> list = new List<ADUserInfo>();
         foreach (SearchResult r in ds.FindAll())
         {

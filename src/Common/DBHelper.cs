@@ -33,7 +33,7 @@ namespace Vote
         }
 
         /// <summary>
-        /// 打开连接执行 work，之后关闭连接、放开参数（参数可以再用）
+        /// 打开连接执行 work，之后关闭连接
         /// </summary>
         private T Run<T>(string sql, SqlParameter[] parms, Func<SqlCommand, T> work)
         {
@@ -46,7 +46,6 @@ namespace Vote
                 }
                 finally
                 {
-                    cmd.Parameters.Clear();
                     cmd.Connection.Close();
                 }
             }

@@ -57,7 +57,6 @@ public class ExcelHelper
                 row.CreateCell(c).SetCellValue(table.Rows[r][c].ToString());
         }
         string file = HttpContext.Current.Server.MapPath(path);
-        Directory.CreateDirectory(Path.GetDirectoryName(file));
         using (FileStream fs = File.Create(file))
         {
             wb.Write(fs);

@@ -45,7 +45,7 @@ public class Helper
 
     private static string JsString(string s)
     {
-        return (s ?? "").Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n").Replace("</", "<\\/");
+        return (s ?? "").Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n");
     }
 
     private static void Script(Page page, string js)
@@ -100,12 +100,6 @@ public class Helper
         doc.PreserveWhitespace = true;
         doc.Load(WebconfigPath);
         XmlElement add = doc.SelectSingleNode("/configuration/appSettings/add[@key='" + key + "']") as XmlElement;
-        if (add == null)
-        {
-            add = doc.CreateElement("add");
-            add.SetAttribute("key", key);
-            doc.SelectSingleNode("/configuration/appSettings").AppendChild(add);
-        }
         add.SetAttribute("value", value);
         doc.Save(WebconfigPath);
     }

@@ -14,20 +14,13 @@ public class UserHelper
             HttpContext ctx = HttpContext.Current;
             if (ctx == null || ctx.User == null || !ctx.User.Identity.IsAuthenticated)
                 return null;
-            if (!ctx.Items.Contains("UserHelper.Current"))
+            using (SqlDataAdapter da = new SqlDataAdapter("select * from users_users where username=@username", Helper.GetCon()))
             {
-                DataRow row = null;
-                using (SqlDataAdapter da = new SqlDataAdapter("select * from users_users where username=@username", Helper.GetCon()))
-                {
-                    da.SelectCommand.Parameters.AddWithValue("@username", ctx.User.Identity.Name);
-                    DataTable t = new DataTable();
-                    da.Fill(t);
-                    if (t.Rows.Count > 0)
-                        row = t.Rows[0];
-                }
-                ctx.Items["UserHelper.Current"] = row;
+                da.SelectCommand.Parameters.AddWithValue("@username", ctx.User.Identity.Name);
+                DataTable t = new DataTable();
+                da.Fill(t);
+                return t.Rows.Count > 0 ? t.Rows[0] : null;
             }
-            return ctx.Items["UserHelper.Current"] as DataRow;
         }
     }
 

@@ -12,7 +12,7 @@ namespace System.Data.OleDb
         public static readonly Guid Tables = new Guid("c8b52229-5cf3-11ce-ade5-00aa0044773d");
     }
 
-    public class OleDbConnection : IDisposable
+    public class OleDbConnection
     {
         private readonly string file;
         internal IWorkbook Book;
@@ -33,11 +33,6 @@ namespace System.Data.OleDb
         public void Close()
         {
             Book = null;
-        }
-
-        public void Dispose()
-        {
-            Close();
         }
 
         /// <summary>The sheets: TABLE_CATALOG, TABLE_SCHEMA, TABLE_NAME ("name$"), TABLE_TYPE.</summary>

@@ -14,7 +14,6 @@ public sealed class Tok
 {
     public T Kind;
     public string Text;
-    public bool N;
     public string L => Text.ToLowerInvariant();
     public bool Is(string s) => (Kind == T.Word || Kind == T.Op) && string.Equals(Text, s, StringComparison.OrdinalIgnoreCase);
     public override string ToString() => Kind switch
@@ -69,7 +68,6 @@ public sealed class Engine : IDisposable
         Directory.CreateDirectory(dataDir);
         Db = new SqliteConnection("Data Source=" + Path.Combine(dataDir, Database + ".db"));
         Db.Open();
-        Db.CreateFunction("getdate", () => DateTime.Now.ToString(DateFormat));
         Exec("PRAGMA journal_mode=WAL; PRAGMA busy_timeout=20000;");
     }
 
@@ -87,11 +85,8 @@ public sealed class Engine : IDisposable
         null or DBNull => DBNull.Value,
         DateTime d => d.ToString(DateFormat),
         string s => NormalizeDate(s),
-        bool b => b ? 1L : 0L,
-        decimal m => (double)m,
         float f => (double)f,
         int or short or byte => Convert.ToInt64(v),
-        Guid g => g.ToString(),
         _ => v,
     };
 
@@ -162,11 +157,9 @@ public sealed class Engine : IDisposable
                 if (t.Count > 2 && t[1].Kind == T.Var && t[2].Is("=")) vars[t[1].L] = Scalar(Translate(t[3..]));
                 else if (t.Count > 2 && t[1].Is("fmtonly")) fmtOnly = t[2].Is("on");
                 return;
-            case "use": case "print": return;
+            case "use": return;
             case "backup":
                 var disk = t.First(x => x.Kind == T.Str).Text;
-                if (File.Exists(disk)) File.Delete(disk);
-                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(disk)));
                 Exec("VACUUM INTO '" + disk.Replace("'", "''") + "'");
                 return;
             case "truncate":
@@ -307,9 +300,7 @@ public sealed class Engine : IDisposable
         }
     }
 
-    static readonly Dictionary<string, string> Functions = new() { ["isnull"] = "ifnull", ["len"] = "length", ["getdate"] = "getdate" };
-
-    /// <summary>T-SQL tokens to SQLite text: top N → limit N, no table hints, N'' and [] quoting, '..' + x → ||, sysobjects,
+    /// <summary>T-SQL tokens to SQLite text: top N → limit N, no nolock hints, N'' and [] quoting, '..' + x → ||, sysobjects,
     /// create table types (identity → autoincrement, text columns without case).</summary>
     static string Translate(List<Tok> src)
     {
@@ -320,9 +311,8 @@ public sealed class Engine : IDisposable
             int j = i + 1;
             if (j < t.Count && (t[j].Is("distinct") || t[j].Is("all"))) j++;
             if (j >= t.Count || !t[j].Is("top")) continue;
-            bool paren = t[j + 1].Is("(");
-            string n = t[paren ? j + 2 : j + 1].Text;
-            t.RemoveRange(j, paren ? 4 : 2);
+            string n = t[j + 1].Text;
+            t.RemoveRange(j, 2);
             int depth = 0, k = i + 1;
             for (; k < t.Count; k++)
             {
@@ -336,7 +326,7 @@ public sealed class Engine : IDisposable
         for (int i = 0; i < t.Count; i++)
         {
             var k = t[i];
-            if (k.Is("with") && i + 2 < t.Count && t[i + 1].Is("(") && t[i + 2].Kind == T.Word && t[i + 2].L is "nolock" or "readpast" or "rowlock" or "updlock" or "holdlock" or "readuncommitted")
+            if (k.Is("with") && i + 2 < t.Count && t[i + 1].Is("(") && t[i + 2].Is("nolock"))
             {
                 while (!t[i].Is(")")) i++;
                 continue;
@@ -345,7 +335,6 @@ public sealed class Engine : IDisposable
             if (k.Kind == T.Word)
             {
                 if (k.L == "sysobjects") text = "(SELECT name, 'U' AS type, 'U' AS xtype FROM sqlite_master WHERE type='table' AND name NOT LIKE 'sqlite%')";
-                else if (Functions.TryGetValue(k.L, out var f) && i + 1 < t.Count && t[i + 1].Is("(")) text = f;
                 else if (create && k.L is "int" or "bigint" && i + 1 < t.Count && t[i + 1].Is("identity")) text = "INTEGER";
                 else if (create && k.L == "identity")
                 {
@@ -360,8 +349,7 @@ public sealed class Engine : IDisposable
                 }
             }
             else if (k.Is("+") && (t[i - 1].Kind == T.Str || t[i + 1].Kind == T.Str)) text = "||";
-            else if (k.Kind == T.Var && k.L.StartsWith("@@"))
-                text = k.L switch { "@@identity" => "last_insert_rowid()", "@@rowcount" => "changes()", _ => "0" };
+            else if (k.Kind == T.Var && k.L == "@@trancount") text = "0";
             sb.Append(text).Append(' ');
         }
         return sb.ToString();
@@ -406,7 +394,7 @@ public sealed class Engine : IDisposable
                     if (s[i] == '\'') { if (i + 1 < s.Length && s[i + 1] == '\'') { sb.Append('\''); i += 2; continue; } i++; break; }
                     sb.Append(s[i++]);
                 }
-                r.Add(new Tok { Kind = T.Str, Text = sb.ToString(), N = n });
+                r.Add(new Tok { Kind = T.Str, Text = sb.ToString() });
             }
             else if (c == '[' || c == '"')
             {
@@ -452,7 +440,7 @@ public sealed class Engine : IDisposable
 /// <summary>Splits a batch into statements and blocks: a statement ends at ';' or where the next one begins.</summary>
 sealed class Parser(List<Tok> t)
 {
-    static readonly HashSet<string> Starters = ["select", "insert", "update", "delete", "truncate", "declare", "set", "if", "else", "begin", "end", "use", "backup", "create", "drop", "alter", "exec", "execute", "print", "return", "while"];
+    static readonly HashSet<string> Starters = ["select", "insert", "update", "delete", "truncate", "declare", "set", "if", "else", "begin", "end", "use", "backup", "create", "exec", "execute"];
     int i;
 
     bool At(string w) => i < t.Count && t[i].Kind == T.Word && t[i].Is(w);
@@ -482,7 +470,7 @@ sealed class Parser(List<Tok> t)
             if (At("else")) { i++; n.Else = One(); }
             return n;
         }
-        if (At("begin") && !(i + 1 < t.Count && (t[i + 1].Is("tran") || t[i + 1].Is("transaction"))))
+        if (At("begin"))
         {
             i++;
             var b = new BlockNode { Body = Block(true) };
@@ -516,8 +504,7 @@ sealed class Parser(List<Tok> t)
                     if (w == "values") values = true;
                     if (Starters.Contains(w))
                     {
-                        bool go = w == "select" && ((first == "insert" && !values) || (r.Count > 0 && r[^1].L is "union" or "all" or "except" or "intersect"))
-                            || (w == "set" && first == "update" && !set);
+                        bool go = (w == "select" && first == "insert" && !values) || (w == "set" && first == "update" && !set);
                         if (w == "set") set = true;
                         if (!go) break;
                     }

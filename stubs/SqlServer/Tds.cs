@@ -25,7 +25,6 @@ sealed class TypeInfo
 {
     public byte Type;
     public int MaxLen;
-    public byte Scale;
 }
 
 sealed class Session(TcpClient client, string dataDir)
@@ -204,14 +203,11 @@ sealed class Session(TcpClient client, string dataDir)
                     {
                         r.ReadUInt32();
                         r.ReadUInt16();
-                        var ti = ReadType(r);
-                        if (ti.Type is 0x63 or 0x23 or 0x22)
-                            for (int parts = r.ReadByte(); parts > 0; parts--) r.ReadBytes(r.ReadUInt16() * 2);
-                        types.Add(ti);
+                        types.Add(ReadType(r));
                         names.Add(Encoding.Unicode.GetString(r.ReadBytes(r.ReadByte() * 2)));
                     }
                 }
-                else if (token == 0xD1) rows.Add(types.Select(t => ReadValue(r, t, true)).ToArray());
+                else if (token == 0xD1) rows.Add(types.Select(t => ReadValue(r, t)).ToArray());
                 else break;
             }
             Done(w, 0xFD, 0x10, 0xC3, engine.Bulk(names, rows));
@@ -228,13 +224,9 @@ sealed class Session(TcpClient client, string dataDir)
         var t = new TypeInfo { Type = r.ReadByte() };
         switch (t.Type)
         {
-            case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F: case 0x24: t.MaxLen = r.ReadByte(); break;
-            case 0x6A: case 0x6C: t.MaxLen = r.ReadByte(); r.ReadByte(); t.Scale = r.ReadByte(); break;
-            case 0x2A: case 0x29: case 0x2B: t.Scale = r.ReadByte(); break;
-            case 0xE7: case 0xEF: case 0xA7: case 0xAF: t.MaxLen = r.ReadUInt16(); r.ReadBytes(5); break;
-            case 0xA5: case 0xAD: t.MaxLen = r.ReadUInt16(); break;
-            case 0x63: case 0x23: t.MaxLen = r.ReadInt32(); r.ReadBytes(5); break;
-            case 0x22: t.MaxLen = r.ReadInt32(); break;
+            case 0x26: case 0x6D: case 0x6F: t.MaxLen = r.ReadByte(); break;
+            case 0xE7: t.MaxLen = r.ReadUInt16(); r.ReadBytes(5); break;
+            case 0x63: t.MaxLen = r.ReadInt32(); r.ReadBytes(5); break;
         }
         return t;
     }
@@ -249,35 +241,20 @@ sealed class Session(TcpClient client, string dataDir)
 
     static DateTime Days(int days, long ticks) => new DateTime(1900, 1, 1).AddDays(days).AddTicks(ticks);
 
-    /// <summary>A value as sent in an RPC parameter or a bulk-load row (text columns there carry a text pointer).</summary>
-    static object ReadValue(BinaryReader r, TypeInfo t, bool bulk = false)
+    /// <summary>A value as sent in an RPC parameter or a bulk-load row: INTN, FLTN, DATETIMEN, NVARCHAR, NTEXT.</summary>
+    static object ReadValue(BinaryReader r, TypeInfo t)
     {
-        switch (t.Type)
-        {
-            case 0x30: return (long)r.ReadByte();
-            case 0x34: return (long)r.ReadInt16();
-            case 0x38: return (long)r.ReadInt32();
-            case 0x7F: return r.ReadInt64();
-            case 0x32: return (long)r.ReadByte();
-            case 0x3B: return (double)r.ReadSingle();
-            case 0x3E: return r.ReadDouble();
-            case 0x3D: return Days(r.ReadInt32(), r.ReadUInt32() * 100000L / 3);
-            case 0x3C: return (r.ReadInt32() * 4294967296.0 + r.ReadUInt32()) / 10000;
-        }
-        if (t.Type is 0xE7 or 0xEF or 0xA7 or 0xAF or 0xA5 or 0xAD)
+        if (t.Type == 0xE7)
         {
             byte[] b;
             if (t.MaxLen == 0xFFFF) b = Plp(r);
             else { int n = r.ReadUInt16(); b = n == 0xFFFF ? null : r.ReadBytes(n); }
-            return b == null ? null : t.Type is 0xE7 or 0xEF ? Encoding.Unicode.GetString(b) : t.Type is 0xA5 or 0xAD ? b : Encoding.Latin1.GetString(b);
+            return b == null ? null : Encoding.Unicode.GetString(b);
         }
-        if (t.Type is 0x63 or 0x23 or 0x22)
+        if (t.Type == 0x63)
         {
-            if (bulk) { int p = r.ReadByte(); if (p == 0) return null; r.ReadBytes(p + 8); }
             int n = r.ReadInt32();
-            if (n == -1) return null;
-            var b = r.ReadBytes(n);
-            return t.Type == 0x63 ? Encoding.Unicode.GetString(b) : t.Type == 0x23 ? Encoding.Latin1.GetString(b) : b;
+            return n == -1 ? null : Encoding.Unicode.GetString(r.ReadBytes(n));
         }
         int len = r.ReadByte();
         if (len == 0) return null;
@@ -285,20 +262,8 @@ sealed class Session(TcpClient client, string dataDir)
         switch (t.Type)
         {
             case 0x26: return len switch { 1 => v[0], 2 => BitConverter.ToInt16(v), 4 => BitConverter.ToInt32(v), _ => BitConverter.ToInt64(v) };
-            case 0x68: return v[0] != 0;
             case 0x6D: return len == 4 ? BitConverter.ToSingle(v) : BitConverter.ToDouble(v);
-            case 0x6E: return len == 4 ? BitConverter.ToInt32(v) / 10000.0 : (BitConverter.ToInt32(v, 0) * 4294967296.0 + BitConverter.ToUInt32(v, 4)) / 10000;
             case 0x6F: return len == 4 ? Days(BitConverter.ToUInt16(v), BitConverter.ToUInt16(v, 2) * TimeSpan.TicksPerMinute) : Days(BitConverter.ToInt32(v), BitConverter.ToUInt32(v, 4) * 100000L / 3);
-            case 0x6A: case 0x6C:
-                double m = 0;
-                for (int i = len - 1; i >= 1; i--) m = m * 256 + v[i];
-                return (v[0] == 1 ? 1 : -1) * m / Math.Pow(10, t.Scale);
-            case 0x24: return new Guid(v);
-            case 0x28: return new DateTime(1, 1, 1).AddDays(v[0] | v[1] << 8 | v[2] << 16);
-            case 0x2A:
-                long time = 0;
-                for (int i = len - 4; i >= 0; i--) time = time * 256 + v[i];
-                return new DateTime(1, 1, 1).AddDays(v[len - 3] | v[len - 2] << 8 | v[len - 1] << 16).AddTicks(time * (long)Math.Pow(10, 7 - t.Scale));
         }
         throw new SqlError("Unsupported parameter type 0x" + t.Type.ToString("X2"), 8016);
     }
