@@ -56,19 +56,19 @@ namespace Vote
             return Run(sql, parms, cmd => cmd.ExecuteNonQuery());
         }
 
-        public DataSet ExeDataSet(string sql)
+        public DataSet ExeDataSet(string sql, SqlParameter[] parms = null)
         {
             DataSet ds = new DataSet();
-            using (SqlCommand cmd = CreateCommand(sql, null))
+            using (SqlCommand cmd = CreateCommand(sql, parms))
             {
                 new SqlDataAdapter(cmd).Fill(ds);
             }
             return ds;
         }
 
-        public object ExeScalar(string sql)
+        public object ExeScalar(string sql, SqlParameter[] parms = null)
         {
-            return Run(sql, null, cmd => cmd.ExecuteScalar());
+            return Run(sql, parms, cmd => cmd.ExecuteScalar());
         }
 
         public SqlDataReader ExeDataReader(string sql, SqlParameter[] parms = null)

@@ -14,13 +14,8 @@ public class UserHelper
             HttpContext ctx = HttpContext.Current;
             if (ctx == null || ctx.User == null || !ctx.User.Identity.IsAuthenticated)
                 return null;
-            using (SqlDataAdapter da = new SqlDataAdapter("select * from users_users where username=@username", Helper.GetCon()))
-            {
-                da.SelectCommand.Parameters.AddWithValue("@username", ctx.User.Identity.Name);
-                DataTable t = new DataTable();
-                da.Fill(t);
-                return t.Rows.Count > 0 ? t.Rows[0] : null;
-            }
+            DataTable t = Vote.DBHelper.Instance.ExeDataSet("select * from users_users where username=@username", new SqlParameter[] { new SqlParameter("@username", ctx.User.Identity.Name) }).Tables[0];
+            return t.Rows.Count > 0 ? t.Rows[0] : null;
         }
     }
 

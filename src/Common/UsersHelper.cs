@@ -16,13 +16,7 @@ public class UsersHelper
 
     public static DataTable GetUserInfoById(int uid)
     {
-        DataTable t = new DataTable();
-        using (SqlDataAdapter da = new SqlDataAdapter("select * from users_users where uid=@uid", Helper.GetCon()))
-        {
-            da.SelectCommand.Parameters.AddWithValue("@uid", uid);
-            da.Fill(t);
-        }
-        return t;
+        return Vote.DBHelper.Instance.ExeDataSet("select * from users_users where uid=@uid", new SqlParameter[] { new SqlParameter("@uid", uid) }).Tables[0];
     }
 
     /// <summary>
@@ -42,13 +36,7 @@ else
 begin
   select 0
 end";
-        using (SqlConnection conn = new SqlConnection(Helper.GetCon()))
-        using (SqlCommand cmd = new SqlCommand(sql, conn))
-        {
-            cmd.Parameters.AddRange(parms);
-            conn.Open();
-            return Convert.ToInt32(cmd.ExecuteScalar());
-        }
+        return Convert.ToInt32(Vote.DBHelper.Instance.ExeScalar(sql, parms));
     }
 
     /// <summary>

@@ -16,13 +16,8 @@ namespace Vote
 
         protected void btn_login_Click(object sender, EventArgs e)
         {
-            SqlConnection conn = new SqlConnection(Helper.GetCon());
-            SqlCommand cmd = new SqlCommand(" select username from users_users where username=@username and password=@password ", conn);
-            cmd.Parameters.AddWithValue("@username", txt_username.Text.Trim());
-            cmd.Parameters.AddWithValue("@password", Helper.Encrypt(txt_password.Text));
-            conn.Open();
-            object username = cmd.ExecuteScalar();
-            conn.Close();
+            object username = DBHelper.Instance.ExeScalar(" select username from users_users where username=@username and password=@password ",
+                new SqlParameter[] { new SqlParameter("@username", txt_username.Text.Trim()), new SqlParameter("@password", Helper.Encrypt(txt_password.Text)) });
             if (username == null)
             {
                 Helper.Result(this, "用户名或密码错误");
