@@ -40,7 +40,7 @@ public class SimlpeUploadFile : System.Web.UI.Page
         string allow_ext = Helper.ReadConfigValue(Helper.ReadConfigXml("~/app_data/allow_ext.xml"), "allow_ext").ToString();
 
 
-        if (!allow_ext.Contains(ext))
+        if (Array.IndexOf(allow_ext.Split('|'), ext) < 0)
         {
             Helper.Result(this.Page, "禁止上传" + ext + "类型的文件");
         }
@@ -56,11 +56,11 @@ public class SimlpeUploadFile : System.Web.UI.Page
             {
                 if (content == "")
                 {
-                    result = @" <a target=_blank href=""" + url + @""" ><font color=red>【附件】</font>" + fileName + "</a>";
+                    result = @" <a target=_blank href=""" + url + @""" ><font color=red>【附件】</font>" + HttpUtility.HtmlEncode(fileName) + "</a>";
                 }
                 else
                 {
-                    result = @" <a  target=_blank href=""" + url + @"""><font color=red>【附件】</font>" + content + "</a>";
+                    result = @" <a  target=_blank href=""" + url + @"""><font color=red>【附件】</font>" + HttpUtility.HtmlEncode(content) + "</a>";
                 }
             }
 
@@ -69,7 +69,7 @@ public class SimlpeUploadFile : System.Web.UI.Page
 
 
 
-            string js = "<script>window.opener.tinyMCE.execCommand('mceReplaceContent',false,'" + result + "'   )  ;self.close(); </script>";
+            string js = "<script>window.opener.tinyMCE.execCommand('mceReplaceContent',false,'" + HttpUtility.JavaScriptStringEncode(result) + "'   )  ;self.close(); </script>";
             this.Page.RegisterClientScriptBlock("uploads", js);
         }
     }

@@ -18,9 +18,10 @@ public class DirectoryTests(SiteFixture site)
         string path = $"LDAP://127.0.0.1:{site.LdapPort}/dc=example,dc=org";
         Assert.Equal("恭喜你测试成功，请单击导入数据", c.Post(users2, "btn_test", new() { ["txt_ad"] = path, ["txt_username"] = "lisi" }).Alert);
         Assert.Equal("很遗憾，操作失败", c.Post(users2, "btn_test", new() { ["txt_ad"] = path, ["txt_username"] = "nobody" }).Alert);
-        site.Sql("delete from users_users where username='zhangsan'");
+        site.Sql("delete from users_users where username in ('zhangsan','wangwu')");
         Assert.Equal("操作完成", c.Post(users2, "btn_imports", new() { ["txt_ad"] = path }).Alert);
         Assert.Equal("张三|研发部|010-1000", site.Sql("select displayname||'|'||department||'|'||tel from users_users where username='zhangsan'"));
+        Assert.Equal("王五|研发部|", site.Sql("select displayname||'|'||department||'|'||email from users_users where username='wangwu'"));
     }
 
     [Fact] // J22

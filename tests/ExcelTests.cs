@@ -48,6 +48,8 @@ public class ExcelTests(SiteFixture site)
         Assert.Contains("../../Dotnet/Admin/users_lists.aspx", done.Html);
         Assert.Equal("导入一|E1|导入部|i1@example.org", site.Sql("select displayname||'|'||staffcode||'|'||department||'|'||email from users_users where username='imp1'"));
         Assert.Equal("imp2|1", site.Sql("select displayname||'|'||count(*) from users_users where username='imp2'"));
+        Assert.Equal("请选择上传文件！", c.Post(c.Get(page), "Button1", new() { ["cb_deletemember"] = "on" }).Alert);
+        Assert.Equal(1, site.Count("select count(*) from users_users where username='imp1'"));
         Assert.EndsWith("/Vote/deny.aspx", SignsIn("imp1", "pw"));
         c.Post(c.Get(page), "Button1", new() { ["cb_deletemember"] = "on" }, File("fudExcel", "staff.xls", book));
         Assert.Equal("admin,imp1,imp2", site.Sql("select group_concat(username) from (select username from users_users order by username)"));
@@ -60,10 +62,10 @@ public class ExcelTests(SiteFixture site)
         const string page = "/Appleave/AppLeave/ImportData.aspx";
         Refusals(c, page, "没有找到《员工年休假病假》工作表");
         var head = new[] { "登录名", "员工号", "年休假天数", "病假天数", "所属年份" };
-        Assert.Equal("操作成功", c.Post(c.Get(page), "Button1", null, File("fudExcel", "leave.xlsx", Book(false, "员工年休假病假", head, ["leave1", "L1", "5", "1.5", "2026"], ["leave2", "L2", "=5+2", "", "2026"]))).Alert);
+        Assert.Equal("操作成功", c.Post(c.Get(page), "Button1", null, File("fudExcel", "leave.xlsx", Book(false, "员工年休假病假", head, ["leave1", "L1", "5", "1.5", "2026"], ["leave2", "L2", "=5+2", "", ""]))).Alert);
         c.Post(c.Get(page), "Button1", null, File("fudExcel", "leave.xls", Book(true, "员工年休假病假", head, ["leave1", "L1", "10", "2", "2026"])));
         Assert.Equal("4800|960|2026|1", site.Sql("select annualhours||'|'||sickhours||'|'||year||'|'||count(*) from leave_data where username='leave1' and staffcode='L1'"));
-        Assert.Equal("3360|0", site.Sql("select annualhours||'|'||sickhours from leave_data where username='leave2'"));
+        Assert.Equal("3360|0|0", site.Sql("select annualhours||'|'||sickhours||'|'||year from leave_data where username='leave2'"));
     }
 
     [Fact] // J21
@@ -73,8 +75,11 @@ public class ExcelTests(SiteFixture site)
         const string page = "/Vote/Admin/Vote_Users_Imports.aspx";
         site.Sql("insert into vote_users(username,staffcode) values('旧用户','OLD')");
         var book = Book(false, "Sheet1", ["姓名", "员工号", "部门", "密码"], ["投票甲", "V1", "一部", "p1"], ["投票乙", "V2", "二部", "p2"]);
+        Assert.Equal("上传文件扩展必须是(xls/xlsx)文件！", c.Post(page, "Button1", null, File("fudExcel", "voters.csv", [1, 2])).Alert);
         Assert.Equal("导入成功", c.Post(page, "Button1", null, File("fudExcel", "voters.xlsx", book)).Alert);
-        Assert.Equal("投票甲|V1|一部|p1", site.Sql("select username||'|'||staffcode||'|'||dept||'|'||pwd from vote_users where staffcode='V1'"));
+        Assert.Equal("投票甲|V1|一部|" + SiteFixture.Hash("p1"), site.Sql("select username||'|'||staffcode||'|'||dept||'|'||pwd from vote_users where staffcode='V1'"));
+        Assert.Equal(1, site.Count("select count(*) from vote_users where staffcode='OLD'"));
+        Assert.Equal("Excel缺少“部门”列", c.Post(c.Get(page), "Button1", new() { ["cb_del"] = "on" }, File("fudExcel", "voters.xlsx", Book(false, "Sheet1", ["姓名", "员工号", "密码"], ["投票丙", "V3", "p3"]))).Alert);
         Assert.Equal(1, site.Count("select count(*) from vote_users where staffcode='OLD'"));
         c.Post(c.Get(page), "Button1", new() { ["cb_del"] = "on" }, File("fudExcel", "voters.xlsx", book));
         Assert.Equal("V1,V2", site.Sql("select group_concat(staffcode) from (select staffcode from vote_users order by id)"));
@@ -95,6 +100,7 @@ public class ExcelTests(SiteFixture site)
         var head = new[] { "UID", "用户名", "显示名", "员工号", "电话", "传真", "邮件", "私人手机", "职务", "部门", "性别", "公司组织", "自我简介", "密码" };
         string[] User(string name, string pwd) => ["", name, name + "显示", "C" + name, "", "", "", "", "", "导入部", "男", "", "", pwd];
         const string page = "/Dotnet/Admin/users_import_data.aspx?types=users";
+        Assert.Equal("上传文件扩展必须是(xls/xlsx)文件！", c.Post(page, "Button1", null, File("FileUpload1", "users.csv", [1, 2])).Alert);
         Assert.Equal("操作成功，如果新用户未设置密码，系统将统一重置为123456", c.Post(page, "Button1", null, File("FileUpload1", "users.xlsx", Book(false, "users", head, User("new1", "pw1"), User("new2", "")))).Alert);
         Assert.EndsWith("/Vote/deny.aspx", SignsIn("new1", "pw1"));
         Assert.EndsWith("/Vote/deny.aspx", SignsIn("new2", "123456"));

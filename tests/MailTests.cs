@@ -71,12 +71,14 @@ public class MailTests(SiteFixture site)
     {
         var c = site.SignIn();
         Assert.Equal("禁止上传.exe类型的文件", c.Post("/SimpleUploadFile.aspx", "Button1", null, new() { ["f"] = ("tool.exe", [1]) }).Alert);
-        var page = c.Post("/SimpleUploadFile.aspx", "Button1", new() { ["TextBox1"] = "月报" }, new() { ["f"] = ("report.pdf", "%PDF-1.4"u8.ToArray()) });
-        var m = System.Text.RegularExpressions.Regex.Match(page.Html, @"window\.opener\.tinyMCE\.execCommand\('mceReplaceContent',false,' <a  target=_blank href=""([^""]+)""><font color=red>【附件】</font>月报</a>'");
+        Assert.Equal("禁止上传类型的文件", c.Post("/SimpleUploadFile.aspx", "Button1", null, new() { ["f"] = ("README", [1]) }).Alert);
+        static string Inserted(Page p) => System.Text.RegularExpressions.Regex.Unescape(System.Text.RegularExpressions.Regex.Match(p.Html, @"window\.opener\.tinyMCE\.execCommand\('mceReplaceContent',false,'(.*?)'\s*\)").Groups[1].Value);
+        var page = c.Post("/SimpleUploadFile.aspx", "Button1", new() { ["TextBox1"] = "O'Brien 月报" }, new() { ["f"] = ("report.pdf", "%PDF-1.4"u8.ToArray()) });
+        var m = System.Text.RegularExpressions.Regex.Match(Inserted(page), @"^ <a  target=_blank href=""([^""]+)""><font color=red>【附件】</font>O&#39;Brien 月报</a>$");
         Assert.True(m.Success, page.Html);
         Assert.Equal("%PDF-1.4", Encoding.ASCII.GetString(c.Bytes(m.Groups[1].Value)));
         var img = c.Post("/SimpleUploadFile.aspx?t=insertimg", "Button1", null, new() { ["f"] = ("photo.png", [137, 80, 78, 71]) });
-        Assert.Matches(@"execCommand\('mceReplaceContent',false,' <a target=_blank href=""[^""]+\.png""> <img src=[^ ]+\.png style=", img.Html);
+        Assert.Matches(@"^ <a target=_blank href=""[^""]+\.png""> <img src=[^ ]+\.png style=", Inserted(img));
 
         var editor = c.Get("/Vote/Admin/Vote_Candidate_Add.aspx");
         Assert.Contains($"tinymce.init({{ selector: '#{editor.Node("intro_content").Id}'", editor.Html);

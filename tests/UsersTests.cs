@@ -41,8 +41,10 @@ public class UsersTests(SiteFixture site)
         Assert.Equal("用户名存在", c.Post("/Dotnet/Admin/Users_EditUser.aspx", "add", fields).Alert);
         long uid = site.Count("select uid from users_users where username='edit1'");
         Assert.Equal(SiteFixture.Hash("pw1") + "|编辑一|行政部|女", site.Sql($"select password||'|'||displayname||'|'||department||'|'||sex from users_users where uid={uid}"));
+        site.Sql($"update users_users set avtor='/uploads/O''Brien.jpg' where uid={uid}");
         var edit = c.Get("/Dotnet/Admin/Users_EditUser.aspx?id=" + uid);
         Assert.Equal("e1@example.org", edit.Value("email"));
+        Assert.Contains(@"ResetImg('/uploads/O\u0027Brien.jpg'", edit.Html);
         Assert.Equal("更新成功", c.Post(edit, "update", new() { ["displayname"] = "编辑甲" }).Alert);
         Assert.Equal("编辑甲", site.Sql($"select displayname from users_users where uid={uid}"));
         string config = Path.Combine(site.SiteDir, "web.config"), plain = File.ReadAllText(config);

@@ -85,7 +85,7 @@ public class VotingTests(SiteFixture site)
 
         var (_, staffSid) = site.NewVote("员工号投票", voteby: "votebyusername", counts: 1);
         var staffIds = site.Candidates(staffSid, "乙");
-        site.Sql("insert into vote_users(username,staffcode,dept,pwd) values('吴工','S100','生产部','p100')");
+        site.Sql($"insert into vote_users(username,staffcode,dept,pwd) values('吴工','S100','生产部','{SiteFixture.Hash("p100")}')");
         site.Sql($"insert into vote_subjects_users(uid,sid) values((select max(id) from vote_users),{staffSid})");
         string staffUrl = $"/Vote/poll_0.aspx?sid={staffSid}&id={staffIds[0]}";
         var c = new Client(site);

@@ -25,7 +25,7 @@ public class ADUserInfo
 /// </summary>
 public class ADHelper
 {
-    private static string Prop(SearchResult r, string name)
+    public static string Prop(SearchResult r, string name)
     {
         return r.Properties.Contains(name) && r.Properties[name].Count > 0 ? r.Properties[name][0].ToString() : "";
     }
@@ -35,6 +35,7 @@ public class ADHelper
         DirectoryEntry entry = new DirectoryEntry(WebConfigurationManager.AppSettings["adpath"], WebConfigurationManager.AppSettings["aduser"], WebConfigurationManager.AppSettings["adpassword"]);
         DirectorySearcher ds = new DirectorySearcher(entry);
         ds.Filter = "(&(objectClass=user)(objectCategory=person)(samaccountname=" + (key == "" ? "*" : "*" + key + "*") + "))";
+        ds.PageSize = 1000;
         List<ADUserInfo> list = new List<ADUserInfo>();
         foreach (SearchResult r in ds.FindAll())
         {

@@ -198,7 +198,10 @@ namespace Vote
 
             string ip = HttpContext.Current.Request.UserHostAddress;
 
-
+            DataRow settings = (Helper.GetCache("vote_" + sid, " select * from vote_subject   WITH(NOLOCK)  where id=" + sid) as DataSet).Tables[0].Rows[0];
+            hf_counts.Value = settings["counts"].ToString();
+            hf_maxperson.Value = settings["maxperperson"].ToString();
+            hf_voteby.Value = settings["voteby"].ToString();
 
             int counts = int.Parse(hf_counts.Value);
             int maxperson = int.Parse(hf_maxperson.Value);
@@ -239,7 +242,7 @@ namespace Vote
                     if (voteby == "votebyusername")
                     {
                         string cmdtext = " select count(*) from vote_users  with(nolock)";
-                        cmdtext += " inner  join vote_subjects_users  with(nolock) on vote_users.id=vote_subjects_users.uid  where sid=" + sid + " and  staffcode='" + votekey + "' and pwd='" + txt_label2value.Text.Replace("'", "''") + "'";
+                        cmdtext += " inner  join vote_subjects_users  with(nolock) on vote_users.id=vote_subjects_users.uid  where sid=" + sid + " and  staffcode='" + votekey + "' and pwd='" + Helper.Encrypt(txt_label2value.Text) + "'";
 
 
                         object o = DBHelper.Instance.ExeScalar(cmdtext);
@@ -441,7 +444,7 @@ namespace Vote
                           new System.Data.SqlClient.SqlParameter("@votedate",DateTime.Now),
                           new System.Data.SqlClient.SqlParameter("@sid",sid)};
 
-                    cmdtext = "insert into vote_votingdetail(candidateid,candidatename,votekey,voteip,votedate,sid)  values(@candidateid,@candidatename,@votekey,@voteip,@votedate,@sid) ";
+                    cmdtext = "insert into vote_votingdetail(candidateid,candidatename,votekey,voteip,dept,votedate,sid)  values(@candidateid,@candidatename,@votekey,@voteip,@dept,@votedate,@sid) ";
 
                     DBHelper.Instance.ExeNonquery(cmdtext, prams2);
                     break;

@@ -98,6 +98,7 @@ namespace Appleave.AppLeave
                     name = row["登录名"].ToString().Replace("'", "''");
                     annual = 0;
                     sick = 0;
+                    year = 0;
 
                     try
                     {

@@ -69,12 +69,12 @@ namespace Dotnet.Admin
     {
         public bool Equals(Dept x, Dept y)
         {
-            return (x.Name.ToLower() == y.Name.ToLower());
+            return string.Equals(x.Name, y.Name, StringComparison.OrdinalIgnoreCase);
         }
 
         public int GetHashCode(Dept dept)
         {
-            int hashDeptName = dept.Name == null ? 0 : dept.Name.GetHashCode();
+            int hashDeptName = dept.Name == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(dept.Name);
             return hashDeptName;
         }
     }

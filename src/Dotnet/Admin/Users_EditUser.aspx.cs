@@ -60,7 +60,7 @@ namespace Dotnet.Admin
                             sex.Items.FindByValue(dr["sex"].ToString()).Selected = true;
                         }
                         catch { }
-                        Page.RegisterStartupScript("initimg", "<script>ResetImg('" + image_small.Text + "','" + image_small.Text + "');</script>");
+                        Page.RegisterStartupScript("initimg", "<script>ResetImg('" + HttpUtility.JavaScriptStringEncode(image_small.Text) + "','" + HttpUtility.JavaScriptStringEncode(image_small.Text) + "');</script>");
                     }
                 }
             }

@@ -26,6 +26,7 @@ namespace Dotnet.Admin
             DirectorySearcher search = new DirectorySearcher(entry);
 
             search.Filter = "(&(objectClass=user)(objectCategory=person)(|(samaccountname=*)))";
+            search.PageSize = 1000;
 
             SearchResult result = null;
             SearchResultCollection searchResultCollection = search.FindAll();
@@ -49,11 +50,11 @@ namespace Dotnet.Admin
                 try {   
                 comm.Parameters.Clear();
                 comm.Parameters.AddWithValue("@username", result.Properties["sAMAccountname"][0].ToString());
-                comm.Parameters.AddWithValue("@displayname", result.Properties["DisplayName"][0].ToString());
-                comm.Parameters.AddWithValue("@email", result.Properties["mail"][0].ToString());
-                comm.Parameters.AddWithValue("@Department", result.Properties["Department"][0].ToString());
-                comm.Parameters.AddWithValue("@tel",result.Properties["telephonenumber"][0].ToString());
-                comm.Parameters.AddWithValue("@mobile", result.Properties["mobile"][0].ToString());
+                comm.Parameters.AddWithValue("@displayname", ADHelper.Prop(result, "DisplayName"));
+                comm.Parameters.AddWithValue("@email", ADHelper.Prop(result, "mail"));
+                comm.Parameters.AddWithValue("@Department", ADHelper.Prop(result, "Department"));
+                comm.Parameters.AddWithValue("@tel",ADHelper.Prop(result, "telephonenumber"));
+                comm.Parameters.AddWithValue("@mobile", ADHelper.Prop(result, "mobile"));
                
                 comm.ExecuteNonQuery();
                 }catch{}

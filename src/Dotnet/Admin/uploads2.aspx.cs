@@ -28,7 +28,7 @@ namespace Dotnet.Admin
 
             string targetpath = AppHelper.GetAppPath() + "uploads/" + DateTime.Now.ToString("yyyy-MM") + "/";
             if (Directory.Exists(Server.MapPath(targetpath)) == false) { Directory.CreateDirectory(Server.MapPath(targetpath)); }
-            string fish = DateTime.Now.ToString("yyyyMMddhhmmss");
+            string fish = DateTime.Now.ToString("yyyyMMddHHmmss");
             string filename = AppHelper.GetAppPath() + "temp/T" + fish + ".jpg";
             string filename2 = targetpath + "S" + fish + ".jpg";
 

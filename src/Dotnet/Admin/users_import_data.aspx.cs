@@ -67,9 +67,17 @@ namespace Dotnet.Admin
 
 
                 //上传文件
-                importfile = "../temp/" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetExtension(FileUpload1.PostedFile.FileName);
+                string ext = Path.GetExtension(FileUpload1.PostedFile.FileName).ToLower();
+                if (ext != ".xls" && ext != ".xlsx")
+                {
+                    Helper.Result(this, "上传文件扩展必须是(xls/xlsx)文件！");
+                    return;
+                }
+                importfile = "../temp/" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ext;
 
                 FileUpload1.SaveAs(Server.MapPath(importfile));
+
+                DataTable TableExcel = ExcelHelper.ExcelToTable(importfile);
 
 
                 //如果选择了清空数据库
@@ -105,10 +113,6 @@ namespace Dotnet.Admin
 
 
                 }
-
-
-
-                DataTable TableExcel = ExcelHelper.ExcelToTable(importfile);
 
 
                 SqlConnection conn = new SqlConnection(Helper.GetCon());

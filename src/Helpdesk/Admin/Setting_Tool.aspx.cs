@@ -58,7 +58,7 @@ namespace Helpdesk.Admin
             {
                 tablename = dr["name"].ToString().ToLower();
 
-                if (keepdb.Contains(tablename))
+                if (Array.IndexOf(keepdb.Split('\r', '\n'), tablename) >= 0)
                 {
                     //不清空数据库，因为此数据必须保留了
                 }
@@ -68,6 +68,7 @@ namespace Helpdesk.Admin
 
                 }
             }
+            dr.Close();
             return Sql;
         }
 

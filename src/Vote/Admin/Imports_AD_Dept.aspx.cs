@@ -67,11 +67,11 @@ namespace Vote.Admin
     {
         public bool Equals(Dept x, Dept y)
         {
-            return x.Name.ToLower() == y.Name.ToLower();
+            return string.Equals(x.Name, y.Name, StringComparison.OrdinalIgnoreCase);
         }
         public int GetHashCode(Dept dept)
         {
-            int hCode = dept.Name==null ?0: dept.Name.GetHashCode();
+            int hCode = dept.Name==null ?0: StringComparer.OrdinalIgnoreCase.GetHashCode(dept.Name);
             return hCode;
         }
     }

@@ -32,6 +32,7 @@ namespace Vote.Admin
 
             // Filter for user data:OK for Windows 2000
             ds.Filter = "(&(objectClass=user)(objectCategory=person)(|(samaccountname=*)))";
+            ds.PageSize = 1000;
 
             SearchResult result = null;
 
@@ -54,10 +55,10 @@ namespace Vote.Admin
                 {
                     cmdupd.Parameters.Clear();
                     cmdupd.Parameters.AddWithValue("@username", result.Properties["sAMAccountname"][0].ToString());
-                    cmdupd.Parameters.AddWithValue("@displayname", result.Properties["DisplayName"][0].ToString());
-                    cmdupd.Parameters.AddWithValue("@email", result.Properties["mail"][0].ToString());
-                    cmdupd.Parameters.AddWithValue("@Department", result.Properties["Department"][0].ToString());
-                    cmdupd.Parameters.AddWithValue("@tel", result.Properties["telephonenumber"][0].ToString());
+                    cmdupd.Parameters.AddWithValue("@displayname", ADHelper.Prop(result, "DisplayName"));
+                    cmdupd.Parameters.AddWithValue("@email", ADHelper.Prop(result, "mail"));
+                    cmdupd.Parameters.AddWithValue("@Department", ADHelper.Prop(result, "Department"));
+                    cmdupd.Parameters.AddWithValue("@tel", ADHelper.Prop(result, "telephonenumber"));
 
                     cmdupd.ExecuteNonQuery();
                 }

@@ -18,15 +18,6 @@ namespace  Vote.Admin
         }
         protected void btnUpload_Click(object sender, EventArgs e)
         {
-            if (cb_deletemember.Checked)
-            {
-                SqlConnection delConn = new SqlConnection(Helper.GetCon());
-                SqlCommand delCmd = new SqlCommand(" delete from users_users where username<>@username", delConn);
-                delCmd.Parameters.AddWithValue("@username", UserHelper.GetLoginName + "");
-                delConn.Open();
-                delCmd.ExecuteNonQuery();
-                delConn.Close();
-            }
             if (string.IsNullOrEmpty(fudExcel.FileName))
             {
                 Helper.Result(this, "请选择上传文件！");
@@ -34,7 +25,7 @@ namespace  Vote.Admin
             else
             {
                 //1、获取上传文件大小，扩展名，判断格式
-                string extName = fudExcel.FileName.Substring(fudExcel.FileName.LastIndexOf('.'));
+                string extName = Path.GetExtension(fudExcel.FileName);
                 if (extName != ".xls" && extName != ".xlsx")
                 {
                     Helper.Result(this, "上传文件扩展必须是(xls/xlsx)文件！");
@@ -93,6 +84,15 @@ namespace  Vote.Admin
                     {
                         OleDbDataAdapter mycommand = new OleDbDataAdapter("select * from [" + sheetName + "]", connStr);
                         mycommand.Fill(dt);
+                        if (cb_deletemember.Checked)
+                        {
+                            SqlConnection delConn = new SqlConnection(Helper.GetCon());
+                            SqlCommand delCmd = new SqlCommand(" delete from users_users where username<>@username", delConn);
+                            delCmd.Parameters.AddWithValue("@username", UserHelper.GetLoginName + "");
+                            delConn.Open();
+                            delCmd.ExecuteNonQuery();
+                            delConn.Close();
+                        }
                         SqlConnection conn = new SqlConnection(Helper.GetCon());
                         SqlCommand cmd = new SqlCommand();
                         cmd.Connection = conn;

@@ -68,7 +68,7 @@ namespace Vote.Admin
                         ddl_archives.SelectedValue = ds.Tables[0].Rows[0]["sid"].ToString();
                     }
                     catch { }
-                    this.Page.RegisterStartupScript("initimg", "<script>ResetImg('" + image_small.Text + "','" + image_big.Text + "');</script>");
+                    this.Page.RegisterStartupScript("initimg", "<script>ResetImg('" + HttpUtility.JavaScriptStringEncode(image_small.Text) + "','" + HttpUtility.JavaScriptStringEncode(image_big.Text) + "');</script>");
                 }
                 else
                 {

@@ -89,7 +89,11 @@ namespace Vote.Admin
         {
 
             if (ddl_archives.SelectedItem == null)
+            {
+                dl_lists.DataSource = null;
+                dl_lists.DataBind();
                 return;
+            }
 
                 string sql = "";
                 sql =  " select * from vote_candidate where sid=" + ddl_archives.SelectedItem.Value + " order by orderid asc ,id asc ";
@@ -120,7 +124,8 @@ namespace Vote.Admin
         {
             string ids = SafeIds(Request["hf_ids"]);
             sql = " delete from vote_candidate where id in (" + ids + ")";
-            DBHelper.Instance.ExeNonquery(sql);
+            if (ids != "")
+                DBHelper.Instance.ExeNonquery(sql);
             Bind();
         }
 

@@ -22,7 +22,8 @@ public partial class Vote_Category :  System.Web.UI.Page
     {
         string ids = SafeIds(Request["hf_ids"]);
         sql = " delete from vote_category where id in (" + ids + ")";
-        DBHelper.Instance.ExeNonquery(sql);
+        if (ids != "")
+            DBHelper.Instance.ExeNonquery(sql);
 
         Response.Redirect(Request.Url.PathAndQuery);
     }

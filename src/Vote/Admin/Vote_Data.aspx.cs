@@ -41,7 +41,7 @@ namespace Vote.Admin
             }
             if (txt_dt2.Text != "")
             {
-                sql += " and votedate<'" + DateTime.Parse(txt_dt2.Text).AddDays(1) + "' ; ";
+                sql += " and votedate<'" + DateTime.Parse(txt_dt2.Text).AddDays(1).ToString("yyyy-MM-dd") + "' ; ";
             }
 
 
@@ -53,7 +53,7 @@ namespace Vote.Admin
             }
             if (txt_dt2.Text != "")
             {
-                sql += " and votedate<'" + DateTime.Parse(txt_dt2.Text).AddDays(1) + "'  ";
+                sql += " and votedate<'" + DateTime.Parse(txt_dt2.Text).AddDays(1).ToString("yyyy-MM-dd") + "'  ";
             }
 
 
@@ -68,7 +68,7 @@ namespace Vote.Admin
             }
             if (txt_dt2.Text != "")
             {
-                sql += " and votedate<'" + DateTime.Parse(txt_dt2.Text).AddDays(1) + "'  ";
+                sql += " and votedate<'" + DateTime.Parse(txt_dt2.Text).AddDays(1).ToString("yyyy-MM-dd") + "'  ";
             }
             sql += @" group by voteip, province order by count(*)  desc  ";
 

@@ -26,7 +26,8 @@ public partial class Vote_Lists : System.Web.UI.Page
     {
         string ids = SafeIds(Request["hf_ids"]);
         sql = " delete from vote_subject where id in (" + ids + ")";
-        DBHelper.Instance.ExeNonquery(sql);
+        if (ids != "")
+            DBHelper.Instance.ExeNonquery(sql);
 
         Response.Redirect(Request.Url.PathAndQuery);
     }

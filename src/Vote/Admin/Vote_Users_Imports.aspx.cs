@@ -23,18 +23,32 @@ namespace Vote.Admin
             list.Add(new string[] { "dept", "部门" });
             list.Add(new string[] { "pwd", "密码" });
 
-            string newfile = "../temp/" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + System.IO.Path.GetExtension(fudExcel.PostedFile.FileName);
+            string ext = System.IO.Path.GetExtension(fudExcel.PostedFile.FileName).ToLower();
+            if (ext != ".xls" && ext != ".xlsx")
+            {
+                Helper.Result(this, "上传文件扩展必须是(xls/xlsx)文件！");
+                return;
+            }
+            string newfile = "../temp/" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ext;
             fudExcel.SaveAs(Server.MapPath(newfile));
 
-
+            System.Data.DataTable dt = ExcelHelper.ExcelToTable(newfile);
+            foreach (string[] col in list)
+            {
+                if (!dt.Columns.Contains(col[1]))
+                {
+                    Helper.Result(this, "Excel缺少“" + col[1] + "”列");
+                    return;
+                }
+            }
+            foreach (System.Data.DataRow row in dt.Rows)
+                row["密码"] = Helper.Encrypt(row["密码"].ToString());
 
             if (cb_del.Checked)
             {
                 DBHelper.Instance.ExeNonquery(" truncate table vote_users ");
             }
 
-
-            System.Data.DataTable dt = ExcelHelper.ExcelToTable(newfile);
 
             BuckCopy("vote_users", dt);
             Helper.Result(this, "导入成功");

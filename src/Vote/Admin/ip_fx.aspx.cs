@@ -51,6 +51,7 @@ namespace Vote.Admin
                     vtmp = r.Cells[0].Text;
                     ip_str = r.Cells[7].Text;
                     if (ip_str != "") { 
+                        ip_pro = "";
                         try
                         {
                             ip_pro = IPLocation.IPLocation.IPLocate(fn, ip_str);

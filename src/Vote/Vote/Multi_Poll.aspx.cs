@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Web;
 using System.Web.Security;
 using System.Web.UI;
@@ -156,6 +157,7 @@ namespace Vote.vote
                 return;
 
             }
+            Session["GetCode"] = null;
 
             int badBoy = CountRows("  select count(*) from vote_ip_block where ip=@ip ", new SqlParameter("@ip", ip));
             if (badBoy > 0)
@@ -179,7 +181,20 @@ namespace Vote.vote
                 }
             }
 
-            string[] ckb = Server.UrlDecode(Request.QueryString["ids"]).Split(';');
+            string[] ckb = Server.UrlDecode(Request.QueryString["ids"]).Split(';').Where(str => str != "").Distinct().ToArray();
+            if (ckb.Length > int.Parse(this.hf_counts.Value))
+            {
+                Helper.Result(this.Page, "最多只能选择" + this.hf_counts.Value + "人");
+                return;
+            }
+            foreach (string str in ckb)
+            {
+                if (CountRows(" select count(*) from vote_candidate where id=@id and sid=" + sid, new SqlParameter("@id", str)) == 0)
+                {
+                    Helper.Result(this.Page, "请选择候选人");
+                    return;
+                }
+            }
 
             SqlConnection conn = new SqlConnection(Helper.GetCon("Connectionstring"));
 
