@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" Inherits="SimlpeUploadFile" %>
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="SimpleUploadFile" %>
 <!DOCTYPE html>
 <html><head><meta charset="utf-8" /><title>上传附件</title></head>
 <body><form id="form1" runat="server">

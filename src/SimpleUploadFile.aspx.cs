@@ -10,7 +10,7 @@ using System.Drawing.Imaging;
 
 
 
-public class SimlpeUploadFile : System.Web.UI.Page
+public class SimpleUploadFile : System.Web.UI.Page
 {
     protected HtmlForm form1;
     protected FileUpload f;

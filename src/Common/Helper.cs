@@ -150,10 +150,10 @@ public class Helper
         DataTable c = ReadConfigXml("~/app_data/email.xml");
         string x = "<?xml version=\"1.0\" encoding=\"utf-8\"?>"
             + "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:t=\"http://schemas.microsoft.com/exchange/services/2006/types\" xmlns:m=\"http://schemas.microsoft.com/exchange/services/2006/messages\">"
-            + "<soap:Header><t:RequestServerVersion Version=\"" + SecurityElement(ReadConfigValue(c, "ews_exchangeversion") + "") + "\" /></soap:Header>"
+            + "<soap:Header><t:RequestServerVersion Version=\"" + XmlEscape(ReadConfigValue(c, "ews_exchangeversion") + "") + "\" /></soap:Header>"
             + "<soap:Body><m:CreateItem MessageDisposition=\"SendOnly\"><m:Items><t:Message>"
-            + "<t:Subject>" + SecurityElement(subject) + "</t:Subject><t:Body BodyType=\"HTML\">" + SecurityElement(body) + "</t:Body>"
-            + "<t:ToRecipients><t:Mailbox><t:EmailAddress>" + SecurityElement(to) + "</t:EmailAddress></t:Mailbox></t:ToRecipients>"
+            + "<t:Subject>" + XmlEscape(subject) + "</t:Subject><t:Body BodyType=\"HTML\">" + XmlEscape(body) + "</t:Body>"
+            + "<t:ToRecipients><t:Mailbox><t:EmailAddress>" + XmlEscape(to) + "</t:EmailAddress></t:Mailbox></t:ToRecipients>"
             + "</t:Message></m:Items></m:CreateItem></soap:Body></soap:Envelope>";
         HttpWebRequest req = (HttpWebRequest)WebRequest.Create(ReadConfigValue(c, "ews_exchangewebservice") + "");
         req.Method = "POST";
@@ -173,7 +173,7 @@ public class Helper
         }
     }
 
-    private static string SecurityElement(string s)
+    private static string XmlEscape(string s)
     {
         return System.Security.SecurityElement.Escape(s ?? "");
     }

@@ -21,14 +21,14 @@ namespace Vote
             if (Request.QueryString["sid"] == null)
             {
 
-                object num = DBHelper.Instance.ExeScalar("  select top 1 id from vote_subject  order by iscurrent desc, id desc   ");
-                if (num == null)
+                object currentId = DBHelper.Instance.ExeScalar("  select top 1 id from vote_subject  order by iscurrent desc, id desc   ");
+                if (currentId == null)
                 {
                     poid = -1;
                 }
                 else
                 {
-                    poid = int.Parse(num.ToString());
+                    poid = int.Parse(currentId.ToString());
                 }
 
 

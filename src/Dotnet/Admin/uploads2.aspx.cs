@@ -28,9 +28,9 @@ namespace Dotnet.Admin
 
             string targetpath = AppHelper.GetAppPath() + "uploads/" + DateTime.Now.ToString("yyyy-MM") + "/";
             if (Directory.Exists(Server.MapPath(targetpath)) == false) { Directory.CreateDirectory(Server.MapPath(targetpath)); }
-            string fish = DateTime.Now.ToString("yyyyMMddHHmmss");
-            string filename = AppHelper.GetAppPath() + "temp/T" + fish + ".jpg";
-            string filename2 = targetpath + "S" + fish + ".jpg";
+            string stamp = DateTime.Now.ToString("yyyyMMddHHmmss");
+            string filename = AppHelper.GetAppPath() + "temp/T" + stamp + ".jpg";
+            string filename2 = targetpath + "S" + stamp + ".jpg";
 
             System.Drawing.Bitmap bmp1 = new Bitmap(Server.MapPath(Session["orginFile"].ToString()));
 

@@ -234,7 +234,7 @@ namespace Dotnet.Admin
         /// <summary>
         /// 导数据  
         /// </summary>
-        public void BuckCopy(string strTableName, DataTable dtData)
+        public void BulkCopy(string strTableName, DataTable dtData)
         {
            
             string connectionString = Helper.GetCon("connectionString");

@@ -121,13 +121,13 @@ namespace Dotnet.Admin
                 list.Add(li.Text);
             }
 
-            string[] newarticleroles = (string[])list.ToArray(typeof(string));
+            string[] newroles = (string[])list.ToArray(typeof(string));
 
 
             if (uid > 0 )
             {
 
-                UsersHelper.UpdateUserRoles(uid, newarticleroles);
+                UsersHelper.UpdateUserRoles(uid, newroles);
 
                 Helper.ResultRefresh(this, "操作成功");
             }
@@ -138,7 +138,7 @@ namespace Dotnet.Admin
                     string[] ids = uids.Split(',');
                     string _sql = "";
                     //更新这些用户的角色
-                    foreach (string str in newarticleroles)
+                    foreach (string str in newroles)
                     {
         
                         foreach (string id in ids)

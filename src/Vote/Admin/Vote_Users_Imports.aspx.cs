@@ -50,14 +50,14 @@ namespace Vote.Admin
             }
 
 
-            BuckCopy("vote_users", dt);
+            BulkCopy("vote_users", dt);
             Helper.Result(this, "导入成功");
         }
         /// <summary>
         /// 批量导入
         /// </summary>
 
-        public void BuckCopy(string strTableName, System.Data.DataTable dtData)
+        public void BulkCopy(string strTableName, System.Data.DataTable dtData)
         {
             string strConn = Helper.GetCon("connectionString");
             System.Data.DataTable dt = new System.Data.DataTable();
