@@ -196,8 +196,6 @@ namespace Vote
         {
 
 
-            string ip = HttpContext.Current.Request.UserHostAddress;
-
             DataRow settings = (Helper.GetCache("vote_" + sid, " select * from vote_subject   WITH(NOLOCK)  where id=" + sid) as DataSet).Tables[0].Rows[0];
             hf_counts.Value = settings["counts"].ToString();
             hf_maxperson.Value = settings["maxperperson"].ToString();
@@ -245,10 +243,7 @@ namespace Vote
                         cmdtext += " inner  join vote_subjects_users  with(nolock) on vote_users.id=vote_subjects_users.uid  where sid=" + sid + " and  staffcode='" + votekey + "' and pwd='" + Helper.Encrypt(txt_label2value.Text) + "'";
 
 
-                        object o = DBHelper.Instance.ExeScalar(cmdtext);
-
-
-                        n = Convert.ToInt32(o);
+                        n = Convert.ToInt32(DBHelper.Instance.ExeScalar(cmdtext));
                         if (n <= 0)
                         {
                             Helper.Result(this, "密码错误或者无投票权");

@@ -65,10 +65,10 @@ namespace Branorex.Admin
         protected void btnFilter(object sender, EventArgs e)
         {
             var linkbutton = ((LinkButton)sender);
-            object cat_id = linkbutton.CommandArgument;
+            string cat_id = linkbutton.CommandArgument;
             BindCat();
             dv = DBHelper.Instance.ExeDataSet(users).Tables[0].DefaultView;
-            dv.RowFilter = "keys='" + cat_id.ToString().Replace("'", "''") + "'";
+            dv.RowFilter = "keys='" + cat_id.Replace("'", "''") + "'";
             rpt_lists.DataSource = dv;
             rpt_lists.DataBind();
 

@@ -239,9 +239,6 @@ namespace Dotnet.Admin
            
             string connectionString = Helper.GetCon("connectionString");
 
-            //Field1、Field2(同SQL中表的字段)  
-            DataTable dtTemp = new DataTable();
-
             using (SqlBulkCopy bulkCopy = new SqlBulkCopy(connectionString, SqlBulkCopyOptions.KeepIdentity))
             {                
                 bulkCopy.DestinationTableName = strTableName;//要插入的表   

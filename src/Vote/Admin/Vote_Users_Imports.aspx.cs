@@ -60,7 +60,6 @@ namespace Vote.Admin
         public void BulkCopy(string strTableName, System.Data.DataTable dtData)
         {
             string strConn = Helper.GetCon("connectionString");
-            System.Data.DataTable dt = new System.Data.DataTable();
             using (SqlBulkCopy bulkCopy = new SqlBulkCopy(strConn, SqlBulkCopyOptions.KeepIdentity))
             {
                 bulkCopy.DestinationTableName = strTableName;

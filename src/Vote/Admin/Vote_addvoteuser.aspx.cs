@@ -28,7 +28,6 @@ namespace Vote.Admin
         {
             int sid = int.Parse(Request.QueryString["sid"]);
             BhMover1.LeftItems.Clear();
-            string mssgs = "";
             string ex="";
             int n = 0;
             List<SqlParameter> parms = new List<SqlParameter>();

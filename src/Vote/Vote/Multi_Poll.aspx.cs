@@ -119,10 +119,7 @@ namespace Vote.vote
 
         protected void pollBtn_Click(object sender, EventArgs e)
         {
-            string ip = "";
-
-
-            ip = Request.UserHostAddress;
+            string ip = Request.UserHostAddress;
 
 
             if (Request.Cookies["hasvote_" + sid] != null)
