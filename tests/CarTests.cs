@@ -3,7 +3,7 @@ using Xunit;
 [Collection("site")]
 public class CarTests(SiteFixture site)
 {
-    [Fact] // J41
+    [Fact]
     public void CompanyMapPositionIsKept()
     {
         var c = new Client(site);

@@ -24,9 +24,9 @@ public class DirectoryTests(SiteFixture site)
         Assert.Equal("王五|研发部|", site.Sql("select displayname||'|'||department||'|'||email from users_users where username='wangwu'"));
     }
 
-    [Fact] // J22
+    [Fact]
     public void VoteAreaImportsUsersAndDepartments() => Imports("Vote", "/Vote/Admin/Imports_AD_Users2.aspx");
 
-    [Fact] // J33
+    [Fact]
     public void UsersAreaImportsUsersAndDepartments() => Imports("Dotnet", "/Dotnet/Admin/imports_ad_users2.aspx");
 }

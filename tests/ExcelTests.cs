@@ -35,7 +35,7 @@ public class ExcelTests(SiteFixture site)
         Assert.Equal(sheetMessage, c.Post(c.Get(page), "Button1", null, File("fudExcel", "list.xlsx", Book(false, "Sheet1", ["a"], ["b"]))).Alert);
     }
 
-    [Fact] // J20
+    [Fact]
     public void AccountsAreImportedFromTheTemplateSheet()
     {
         var c = site.SignIn();
@@ -55,7 +55,7 @@ public class ExcelTests(SiteFixture site)
         Assert.Equal("admin,imp1,imp2", site.Sql("select group_concat(username) from (select username from users_users order by username)"));
     }
 
-    [Fact] // J42
+    [Fact]
     public void LeaveIsImportedInMinutes()
     {
         var c = site.SignIn();
@@ -68,7 +68,7 @@ public class ExcelTests(SiteFixture site)
         Assert.Equal("3360|0|0", site.Sql("select annualhours||'|'||sickhours||'|'||year from leave_data where username='leave2'"));
     }
 
-    [Fact] // J21
+    [Fact]
     public void VoteUsersAreBulkCopied()
     {
         var c = site.SignIn();
@@ -85,7 +85,7 @@ public class ExcelTests(SiteFixture site)
         Assert.Equal("V1,V2", site.Sql("select group_concat(staffcode) from (select staffcode from vote_users order by id)"));
     }
 
-    [Fact] // J30, J31
+    [Fact]
     public void UsersAreExportedAndImported()
     {
         var c = site.SignIn();

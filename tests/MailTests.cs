@@ -12,7 +12,7 @@ public class MailTests(SiteFixture site)
 
     string AppSetting(string key) => XDocument.Load(Path.Combine(site.SiteDir, "web.config")).Descendants("add").First(a => (string)a.Attribute("key") == key).Attribute("value").Value;
 
-    [Fact] // J38
+    [Fact]
     public void SmtpSettingsAreSavedAndTestMailIsSent()
     {
         var l = new TcpListener(IPAddress.Loopback, 0);
@@ -37,7 +37,7 @@ public class MailTests(SiteFixture site)
         Assert.Equal("site@example.org", mail.FromAddress.Address);
     }
 
-    [Fact] // J39
+    [Fact]
     public void ExchangeSettingsAreSavedAndTestMailReachesEws()
     {
         var c = site.SignIn();
@@ -54,7 +54,7 @@ public class MailTests(SiteFixture site)
         Assert.EndsWith("mailer", (string)stored.Attribute("user"));
     }
 
-    [Fact] // J43
+    [Fact]
     public void PictureUploadFillsTheOpenersSourceBox()
     {
         var c = site.SignIn();
@@ -66,7 +66,7 @@ public class MailTests(SiteFixture site)
         Assert.Equal((1000, 250), (BitConverter.ToInt32(saved, 18), Math.Abs(BitConverter.ToInt32(saved, 22))));
     }
 
-    [Fact] // J44, J45
+    [Fact]
     public void AttachmentUploadFillsTheEditor()
     {
         var c = site.SignIn();

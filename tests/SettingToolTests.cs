@@ -5,7 +5,7 @@ public class SettingToolTests(SiteFixture site)
 {
     const string Page = "/Helpdesk/Admin/Setting_Tool.aspx";
 
-    [Fact] // J40
+    [Fact]
     public void ToolsClearBackUpEmptyAndInstall()
     {
         var c = site.SignIn();

@@ -3,7 +3,7 @@ using Xunit;
 [Collection("site")]
 public class SignInTests(SiteFixture site)
 {
-    [Fact] // J0
+    [Fact]
     public void AdminSignsInAndOut()
     {
         var c = new Client(site);

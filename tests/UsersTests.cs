@@ -12,7 +12,7 @@ public class UsersTests(SiteFixture site)
         return site.Count($"select uid from users_users where username='{name}'");
     }
 
-    [Fact] // J23
+    [Fact]
     public void UsersAreListedFilteredAndDeletedWithRoles()
     {
         var c = site.SignIn();
@@ -32,7 +32,7 @@ public class UsersTests(SiteFixture site)
         Assert.Equal(0, site.Count($"select (select count(*) from users_users where uid={one})+(select count(*) from users_usersinroles where uid={one})"));
     }
 
-    [Fact] // J24
+    [Fact]
     public void UserIsAddedEditedAndDeleted()
     {
         var c = site.SignIn();
@@ -55,7 +55,7 @@ public class UsersTests(SiteFixture site)
         Assert.Equal(0, site.Count($"select count(*) from users_users where uid={uid}"));
     }
 
-    [Fact] // J25, J26
+    [Fact]
     public void RolesAreAddedDeletedAndGiven()
     {
         var c = site.SignIn();
@@ -80,7 +80,7 @@ public class UsersTests(SiteFixture site)
         Assert.Equal("viewer,viewer", site.Sql($"select group_concat(rolename) from users_usersinroles where uid in ({a},{b})"));
     }
 
-    [Fact] // J27
+    [Fact]
     public void QueryShowsUsersOfDepartmentOrRole()
     {
         var c = site.SignIn();
@@ -96,7 +96,7 @@ public class UsersTests(SiteFixture site)
         Assert.Contains("query1", role.Node("GridView1").InnerText);
     }
 
-    [Fact] // J28, J29, J37
+    [Fact]
     public void DepartmentsAreManagedRebuiltAndUsersMoved()
     {
         var c = site.SignIn();
@@ -122,7 +122,7 @@ public class UsersTests(SiteFixture site)
         }
     }
 
-    [Fact] // J32
+    [Fact]
     public void PinyinInitialsComeFromDisplayNames()
     {
         long uid = User("py1", "张三王鑫");
@@ -132,7 +132,7 @@ public class UsersTests(SiteFixture site)
         Assert.Contains("ZSWX", p.Node("GridView1").InnerText);
     }
 
-    [Fact] // J34
+    [Fact]
     public void PictureIsUploadedCroppedAndThumbnailed()
     {
         var c = site.SignIn();
@@ -149,7 +149,7 @@ public class UsersTests(SiteFixture site)
         Assert.True(File.Exists(Path.Combine(site.SiteDir, m.Groups[2].Value.TrimStart('/'))));
     }
 
-    [Fact] // J35
+    [Fact]
     public void OwnProfileIsEdited()
     {
         Assert.EndsWith("/Book/login.aspx", new Client(site).Get("/Book/MyProfile.aspx").Url);
@@ -162,7 +162,7 @@ public class UsersTests(SiteFixture site)
         Assert.Equal("自己改|13800000000", site.Sql("select displayname||'|'||mobile from users_users where username='self1'"));
     }
 
-    [Fact] // J36
+    [Fact]
     public void DirectoryGroupsPeople()
     {
         User("dir1", "通讯一", "通讯甲部", "101室", "经理");

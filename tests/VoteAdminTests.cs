@@ -3,7 +3,7 @@ using Xunit;
 [Collection("site")]
 public class VoteAdminTests(SiteFixture site)
 {
-    [Fact] // J8
+    [Fact]
     public void HomeShowsVersionAndSitePath()
     {
         var c = site.SignIn();
@@ -13,7 +13,7 @@ public class VoteAdminTests(SiteFixture site)
         Assert.Equal("关于", c.Get("/Vote/Admin/About_Intro.aspx").Value("lbl_current_page_name"));
     }
 
-    [Fact] // J9
+    [Fact]
     public void CategoriesAreAddedReorderedAndDeleted()
     {
         var c = site.SignIn();
@@ -27,7 +27,7 @@ public class VoteAdminTests(SiteFixture site)
         Assert.Equal(0, site.Count($"select count(*) from vote_category where id={id}"));
     }
 
-    [Fact] // J10
+    [Fact]
     public void VotesAreListedFilteredStarredAndDeleted()
     {
         var (cat, sid) = site.NewVote("列表测试甲");
@@ -52,7 +52,7 @@ public class VoteAdminTests(SiteFixture site)
         Assert.Equal(0, site.Count($"select count(*) from vote_subject where id={other}"));
     }
 
-    [Fact] // J11
+    [Fact]
     public void VoteIsAddedAndEdited()
     {
         site.Sql("insert into vote_category(name,orderid) values('新增投票分类',0)");
@@ -75,7 +75,7 @@ public class VoteAdminTests(SiteFixture site)
         Assert.Equal("最佳员工2|votebyusername|2", site.Sql($"select votename||'|'||voteby||'|'||maxperperson from vote_subject where id={id}"));
     }
 
-    [Fact] // J12
+    [Fact]
     public void CandidatesAreOrderedCountedAndDeleted()
     {
         var (_, sid) = site.NewVote("候选人列表");
@@ -93,7 +93,7 @@ public class VoteAdminTests(SiteFixture site)
         Assert.Equal(1, site.Count($"select count(*) from vote_candidate where sid={sid}"));
     }
 
-    [Fact] // J13, J45
+    [Fact]
     public void CandidateIsAddedRefusedTwiceEditedAndDeleted()
     {
         var (_, sid) = site.NewVote("候选人维护");
@@ -118,7 +118,7 @@ public class VoteAdminTests(SiteFixture site)
         Assert.Equal(0, site.Count($"select count(*) from vote_candidate where id={id}"));
     }
 
-    [Fact] // J18
+    [Fact]
     public void IpIsBlockedAndListed()
     {
         var c = site.SignIn();
@@ -127,7 +127,7 @@ public class VoteAdminTests(SiteFixture site)
         Assert.Equal(1, site.Count("select count(*) from vote_ip_block where ip='10.9.8.7'"));
     }
 
-    [Fact] // J19
+    [Fact]
     public void UsersAreMovedToDepartment()
     {
         site.Sql("insert into users_dept(catname,orderid) values('市场部',2)");

@@ -4,7 +4,7 @@ using Xunit;
 [Collection("site")]
 public class VoteReportTests(SiteFixture site)
 {
-    [Fact] // J14
+    [Fact]
     public void VoteUsersAreAddedByMovingThemRight()
     {
         var (_, sid) = site.NewVote("账户投票", voteby: "votebyusername");
@@ -27,7 +27,7 @@ public class VoteReportTests(SiteFixture site)
         Assert.DoesNotContain("郑二", filtered);
     }
 
-    [Fact] // J15
+    [Fact]
     public void VoteDataCountsVotesVotersAndTopIps()
     {
         var (_, sid) = site.NewVote("数据投票");
@@ -45,7 +45,7 @@ public class VoteReportTests(SiteFixture site)
         Assert.Equal("4", all.Value("lbl_total"));
     }
 
-    [Fact] // J16
+    [Fact]
     public void ReportingCountsWhoHasNotVoted()
     {
         var (_, sid) = site.NewVote("报告投票", voteby: "votebyusername");
@@ -86,7 +86,7 @@ public class VoteReportTests(SiteFixture site)
         return ms.ToArray();
     }
 
-    [Fact] // J17
+    [Fact]
     public void IpAnalysisFiltersPagesAndFindsProvinces()
     {
         var (_, sid) = site.NewVote("IP分析投票");

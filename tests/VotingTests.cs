@@ -4,7 +4,7 @@ using Xunit;
 [Collection("site")]
 public class VotingTests(SiteFixture site)
 {
-    [Fact] // J1
+    [Fact]
     public void DefaultGoesToTheThemeOfTheVote()
     {
         var (_, two) = site.NewVote("风格二", theme: 2);
@@ -14,7 +14,7 @@ public class VotingTests(SiteFixture site)
         Assert.EndsWith("/Vote/Vote/votes_1.aspx?sid=" + one, c.Get("/Vote/Vote/_default.aspx").Url);
     }
 
-    [Fact] // J2
+    [Fact]
     public void SingleChoicePagesShowVoteAndCandidates()
     {
         var (_, sid) = site.NewVote("单选投票", start: "2026-01-01", end: "2030-12-31");
@@ -33,7 +33,7 @@ public class VotingTests(SiteFixture site)
         Assert.Contains("/uploads/s0.jpg", admin.Html);
     }
 
-    [Fact] // J3
+    [Fact]
     public void MultipleChoicePagesShowVotedPanelsOnceVoted()
     {
         var (_, sid) = site.NewVote("多选投票", counts: 2, theme: 2);
@@ -51,7 +51,7 @@ public class VotingTests(SiteFixture site)
 
     static Dictionary<string, string> Pick(long id) => new() { ["staffs"] = id.ToString() };
 
-    [Fact] // J4: cookie and IP modes with their limits
+    [Fact]
     public void PollCountsCookieAndIpVotes()
     {
         var (_, sid) = site.NewVote("Cookie投票", counts: 1);
@@ -71,7 +71,7 @@ public class VotingTests(SiteFixture site)
         Assert.Equal("127.0.0.1", site.Sql($"select votekey from vote_votingdetail where sid={ipSid}"));
     }
 
-    [Fact] // J4: sign-in, staff code and machine name modes
+    [Fact]
     public void PollTakesAccountVotes()
     {
         var (_, sid) = site.NewVote("登录投票", voteby: "votebyloginname");
@@ -101,7 +101,7 @@ public class VotingTests(SiteFixture site)
         Assert.Equal(pc.Value("txt_label1value"), site.Sql($"select votekey from vote_votingdetail where sid={pcSid}"));
     }
 
-    [Fact] // J4: dates
+    [Fact]
     public void PollRefusesVotesOutsideTheirDates()
     {
         var (_, early) = site.NewVote("未开始", start: DateTime.Now.AddDays(3).ToString("yyyy-MM-dd"));
@@ -131,7 +131,7 @@ public class VotingTests(SiteFixture site)
         return c.Post(p, "pollBtn", new() { ["VerifyCode"] = code ?? real });
     }
 
-    [Fact] // J5
+    [Fact]
     public void MultiPollChecksCodeBlockAndRepeats()
     {
         var (_, sid) = site.NewVote("多选计票", counts: 2, maxperperson: 24, theme: 2);
@@ -156,7 +156,7 @@ public class VotingTests(SiteFixture site)
         Assert.Equal("该IP已经进行投票，60小时只能投一次。!", Poll(new Client(site), ipSid, ipIds).Alert);
     }
 
-    [Fact] // J6, J7
+    [Fact]
     public void IntroAndResultShowCandidates()
     {
         var (_, sid) = site.NewVote("结果投票");

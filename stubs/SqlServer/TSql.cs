@@ -1,5 +1,5 @@
-// SQL Server stand-in, part 1 of 2: runs the T-SQL batches the site sends on one SQLite file per database
-// (shared/TSQL.md). Statements are split, control flow (if/else, begin/end, declare/set/select @var) is run
+// SQL Server stand-in, part 1 of 2: runs the T-SQL batches the site sends on one SQLite file per database.
+// Statements are split, control flow (if/else, begin/end, declare/set/select @var) is run
 // here, and each statement is translated to SQLite; every result comes from the data.
 using System.Globalization;
 using System.Text;

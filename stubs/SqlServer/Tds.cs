@@ -1,4 +1,4 @@
-// SQL Server stand-in, part 2 of 2: the TDS 7.4 server that Mono's SqlClient talks to (shared/TDS.md):
+// SQL Server stand-in, part 2 of 2: the TDS 7.4 server that Mono's SqlClient talks to:
 // prelogin, login, SQL batches, sp_executesql, bulk load; errors go back as ERROR tokens (SqlException).
 using System.Net;
 using System.Net.Sockets;
