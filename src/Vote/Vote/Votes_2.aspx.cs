@@ -32,7 +32,7 @@ namespace Vote.vote
         {
          
             sid = int.Parse(Request.QueryString["sid"]);
-            string safesql = "   select * from  vote_subject where id=" + sid + " ; select top  12  * from vote_candidate where sid=" + sid + "  order by orderid asc,id asc "; ;
+            string safesql = "   select * from  vote_subject where id=" + sid + " ; select top  12  * from vote_candidate where sid=" + sid + "  order by orderid asc,id asc ";
             DataSet vs = DBHelper.Instance.ExeDataSet(safesql);
 
 
