@@ -14,8 +14,13 @@ public class UserHelper
             HttpContext ctx = HttpContext.Current;
             if (ctx == null || ctx.User == null || !ctx.User.Identity.IsAuthenticated)
                 return null;
-            DataTable t = Vote.DBHelper.Instance.ExeDataSet("select * from users_users where username=@username", new SqlParameter[] { new SqlParameter("@username", ctx.User.Identity.Name) }).Tables[0];
-            return t.Rows.Count > 0 ? t.Rows[0] : null;
+            // 每个请求只读一次（GetUserId、GetUserName、IsInRole 都用到）
+            if (!ctx.Items.Contains("UserHelper.Current"))
+            {
+                DataTable t = Vote.DBHelper.Instance.ExeDataSet("select * from users_users where username=@username", new SqlParameter[] { new SqlParameter("@username", ctx.User.Identity.Name) }).Tables[0];
+                ctx.Items["UserHelper.Current"] = t.Rows.Count > 0 ? t.Rows[0] : null;
+            }
+            return ctx.Items["UserHelper.Current"] as DataRow;
         }
     }
 
